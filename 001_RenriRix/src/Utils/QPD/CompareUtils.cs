@@ -1,0 +1,116 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace RenriRix.Utils.QPD
+{
+  public class CompareUtils
+  {
+    public static bool AreEqual(object first, object second)
+    {
+      // Exactly one null makes the values unequal. Two nulls count as equal.
+      bool flag = first == null;
+      if (flag != (second == null))
+        return false;
+      if (flag & (second == null))
+        return true;
+      Type type1 = first.GetType();
+      Type type2 = second.GetType();
+      // Types must match exactly, so a base-class value and a derived-class value are never equal,
+      // even with the same fields.
+      bool flag1 = type1.Equals((object) type2) && flag == (second == null);
+      // The != here compares references. If both arguments are the same instance, no further
+      // checks run and the result is true.
+      if (flag1 && !flag && first != second)
+      {
+        // Boxed primitives and strings are compared with Equals, so two separately boxed 5s are
+        // equal.
+        if (type1.IsPrimitive || type1 == typeof (string))
+          return first.Equals(second);
+        bool flag2 = type1.IsArray;
+        bool flag3 = type1.IsGenericType;
+        if (flag2 || flag3)
+        {
+          Type type3 = (Type) null;
+          if (flag2)
+            type3 = type1.GetElementType();
+          if (flag3)
+            type3 = ((IEnumerable<Type>) type1.GetGenericArguments()).Single<Type>();
+          // The element type is matched by its simple name. Each listed type uses the default
+          // equality for that type.
+          switch (type3.Name)
+          {
+            case "Char":
+              return Enumerable.SequenceEqual<char>((IEnumerable<char>) first, (IEnumerable<char>) second);
+            case "Byte":
+              return Enumerable.SequenceEqual<byte>((IEnumerable<byte>) first, (IEnumerable<byte>) second);
+            case "Int16":
+              return Enumerable.SequenceEqual<short>((IEnumerable<short>) first, (IEnumerable<short>) second);
+            case "Int32":
+              return Enumerable.SequenceEqual<int>((IEnumerable<int>) first, (IEnumerable<int>) second);
+            case "Int64":
+              return Enumerable.SequenceEqual<long>((IEnumerable<long>) first, (IEnumerable<long>) second);
+            case "UInt16":
+              return Enumerable.SequenceEqual<ushort>((IEnumerable<ushort>) first, (IEnumerable<ushort>) second);
+            case "UInt32":
+              return Enumerable.SequenceEqual<uint>((IEnumerable<uint>) first, (IEnumerable<uint>) second);
+            case "UInt64":
+              return Enumerable.SequenceEqual<ulong>((IEnumerable<ulong>) first, (IEnumerable<ulong>) second);
+            case "Single":
+              return Enumerable.SequenceEqual<float>((IEnumerable<float>) first, (IEnumerable<float>) second);
+            case "Double":
+              return Enumerable.SequenceEqual<double>((IEnumerable<double>) first, (IEnumerable<double>) second);
+            case "Decimal":
+              return Enumerable.SequenceEqual<Decimal>((IEnumerable<Decimal>) first, (IEnumerable<Decimal>) second);
+            case "String":
+              return Enumerable.SequenceEqual<string>((IEnumerable<string>) first, (IEnumerable<string>) second);
+            default:
+              // Other element types are copied into object arrays so they can be compared by
+              // position. Order matters, so [1,2] and [2,1] differ.
+              object[] objArray1 = (first as IEnumerable).Cast<object>().ToArray<object>();
+              object[] objArray2 = (second as IEnumerable).Cast<object>().ToArray<object>();
+              flag1 &= objArray1.Length == objArray2.Length;
+              int index = 0;
+              while (flag1 && index < objArray1.Length)
+              {
+                // Elements match when they are the same reference, or both are non-null and equal
+                // field by field. A null paired with a non-null element makes the collections
+                // unequal.
+                flag1 &= objArray1[index] == objArray2[index] || objArray1[index] != (object) null && objArray2[index] != (object) null && CompareUtils.AreObjectsEqual(objArray1[index], objArray2[index]);
+                ++index;
+              }
+              return flag1;
+          }
+        }
+        else
+          flag1 &= CompareUtils.AreObjectsEqual(first, second);
+      }
+      return flag1;
+    }
+
+    private static bool AreObjectsEqual(object source, object target)
+    {
+      if (source == target)
+        return true;
+      if (!source.GetType().Equals(target.GetType()))
+        return false;
+      if (source == null && target == null)
+        return true;
+      if (source == null || target == null)
+        return false;
+      BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+      // Each field value goes back through AreEqual, so nested objects and collections are
+      // compared recursively.
+      foreach (FieldInfo field in source.GetType().GetFields(bindingAttr))
+      {
+        object value1 = field.GetValue(source);
+        object value2 = field.GetValue(target);
+        if (!CompareUtils.AreEqual(value1, value2))
+          return false;
+      }
+      return true;
+    }
+  }
+}

@@ -5,7 +5,6 @@ using System.Linq;
 using RenriRix.Extensions;
 using RenriRix.Utils.QPD.Data;
 using MagiQpdSrv;
-using MagiQpdSrv.Enums;
 using Qbase;
 using qbDatatypeId = Qbase.qbDatatypeId;
 using Group = RenriRix.Utils.QPD.Data.Group;

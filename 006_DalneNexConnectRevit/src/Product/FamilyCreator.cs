@@ -1,6 +1,5 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.DB.Plumbing;
 using RenriRix.Interfaces;
 using Welvidor.RevitCommonUtils;
 using System;

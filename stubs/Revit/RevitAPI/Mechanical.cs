@@ -1,0 +1,21 @@
+// Stand-in for Revit's Autodesk.Revit.DB.Mechanical: duct systems and their types.
+namespace Autodesk.Revit.DB.Mechanical
+{
+    public enum DuctSystemType
+    {
+        UndefinedSystemType,
+        SupplyAir,
+        ReturnAir,
+        ExhaustAir
+    }
+
+    public class MechanicalSystem : MEPSystem
+    {
+        public MechanicalSystem(Document document, string name, DuctSystemType systemType) : base(document, name)
+        {
+            SystemType = systemType;
+        }
+
+        public DuctSystemType SystemType { get; }
+    }
+}

@@ -199,15 +199,9 @@ namespace Autodesk.Revit.DB
 
     public class Level : Element
     {
-        /// <summary>
-        /// The elevation is in feet.
-        /// </summary>
-        public Level(Document document, string name, double elevation) : base(document, name)
+        public Level(Document document, string name) : base(document, name)
         {
-            Elevation = elevation;
         }
-
-        public double Elevation { get; }
     }
 
     /// <summary>

@@ -39,15 +39,12 @@ namespace Autodesk.Revit.DB.ExternalService
     {
         private readonly List<IExternalServer> servers = new List<IExternalServer>();
 
-        public ExternalService(ExternalServiceId serviceId, string name)
+        public ExternalService(ExternalServiceId serviceId)
         {
             ServiceId = serviceId;
-            Name = name;
         }
 
         public ExternalServiceId ServiceId { get; }
-
-        public string Name { get; }
 
         /// <summary>
         /// Refuses a server made for another service, or one whose id is taken.
@@ -74,7 +71,7 @@ namespace Autodesk.Revit.DB.ExternalService
     {
         private List<Guid> activeServerIds = new List<Guid>();
 
-        public MultiServerService(ExternalServiceId serviceId, string name) : base(serviceId, name)
+        public MultiServerService(ExternalServiceId serviceId) : base(serviceId)
         {
         }
 

@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
 
     /// <summary>
     /// A connection point of a duct or family instance. A connector made here belongs to no
-    /// element until a ConnectorManager takes it (or a family copies it to its instances).
+    /// element until a ConnectorManager takes it, or a family copies it to its instances.
     /// </summary>
     public class Connector
     {
@@ -40,8 +40,6 @@ namespace Autodesk.Revit.DB
             DuctSystemType = ductSystemType;
             Direction = direction;
         }
-
-        public Element Owner { get; internal set; }
 
         public ConnectorType ConnectorType { get; }
 
@@ -79,12 +77,12 @@ namespace Autodesk.Revit.DB
 
     public class ConnectorManager
     {
+        private readonly Element owner;
+
         internal ConnectorManager(Element owner)
         {
-            Owner = owner;
+            this.owner = owner;
         }
-
-        public Element Owner { get; }
 
         public ConnectorSet Connectors { get; } = new ConnectorSet();
 
@@ -93,8 +91,7 @@ namespace Autodesk.Revit.DB
         /// </summary>
         public void Add(Connector connector)
         {
-            Owner.Document.RecordChange(() => Connectors.Items.Remove(connector));
-            connector.Owner = Owner;
+            owner.Document.RecordChange(() => Connectors.Items.Remove(connector));
             Connectors.Insert(connector);
         }
     }

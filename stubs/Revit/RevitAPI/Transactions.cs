@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
             Name = name;
         }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         public TransactionStatus GetStatus() => status;
 
@@ -91,7 +91,7 @@ namespace Autodesk.Revit.DB
             Name = name;
         }
 
-        public string Name { get; }
+        internal string Name { get; }
 
         public TransactionStatus GetStatus() => status;
 

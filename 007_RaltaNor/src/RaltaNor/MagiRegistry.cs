@@ -97,7 +97,7 @@ namespace RaltaNor
             Registry.CurrentUser.DeleteSubKeyTree( @"Software\Welvidor Oy\DalneNex for Windows", false );
             if (UninstallerSpecified)
             {
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + UninstallerMainKey.Name, false);
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + UninstallerMainKey.Name.Split('\\').Last(), false);
             }
             
             ClearProtocolExtension();
@@ -182,8 +182,7 @@ namespace RaltaNor
             // when the value is absent, so a cleared install reads 0.0 and a never-written one
             // reads 1.0.
             InstalledVersion = new Version("0.0");
-            InstallationStatus.succeeded = false;
-            InstallationStatus.errorDescription = "";
+            InstallationStatus = new MCInstallInfo { succeeded = false, errorDescription = "" };
             InstalledWithBrowser = "";
 			ClientID = "";
             InstallInfoRead = false;
@@ -247,7 +246,7 @@ namespace RaltaNor
                 // Created on every access, so it never returns null. It holds platform-named
                 // version values and the InfoAvailable flag, plus one subkey per plugin record
                 // named by GUID.
-                return MainKey.CreateSubKey(@"InstalledPlugins\");
+                return MainKey.CreateSubKey("InstalledPlugins");
             }
         }
 
@@ -611,7 +610,7 @@ namespace RaltaNor
 
         public RegistryKey RSSFeedsKey
         {
-            get { return MainKey.CreateSubKey(@"RSSFeeds\"); }
+            get { return MainKey.CreateSubKey("RSSFeeds"); }
         }
 
         public Dictionary<string, string> RSSFeeds
@@ -899,7 +898,8 @@ namespace RaltaNor
         private static UILanguageEnum UILanguageFromString ( string language )
         {
             UILanguageEnum lang = UILanguageEnum.English;
-            Enum.TryParse<UILanguageEnum>(language, out lang);
+            if (!Enum.TryParse<UILanguageEnum>(language, out lang))
+                lang = UILanguageEnum.English;
             return lang;
         }
 

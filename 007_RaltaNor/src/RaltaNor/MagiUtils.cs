@@ -1,5 +1,3 @@
-using MagiiCloudDownloadLib;
-using MagiTelemetryLib;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -54,7 +52,7 @@ namespace RaltaNor
         {
             using (Telemetry telemetry = new Telemetry())
             {
-                telemetry.SendBelviLixPageOpenedEvent(fromPage);
+                telemetry.SendMagiCADPageOpenedEvent(fromPage);
             }
         }
 
@@ -156,7 +154,7 @@ namespace RaltaNor
         #region Base tools
         public static void OpenBelviLixWWWPage()
         {
-            OpenWWWPage(RaltaNor.Properties.Resources.str_www_belvilix_com, false);
+            OpenWWWPage(RaltaNor.Properties.Resources.str_www_magicad_com, false);
         }
         /// <summary>
         /// Without forceIE the URI goes to the shell, which opens a web address in the default
@@ -250,7 +248,7 @@ namespace RaltaNor
 		    var regexOpenCurlyBraceChar = new Regex("[{,<,[]");
 		    var replacedCurlyBrace = regexOpenCurlyBraceChar.Replace(rfaName, "(");
 
-		    var regexCloseCurlyBraceChar = new Regex("[},>,]]");
+		    var regexCloseCurlyBraceChar = new Regex("[},>,\\]]");
 		    var replacedCurlyBrace2 = regexCloseCurlyBraceChar.Replace(replacedCurlyBrace, ")");
 
 		    var regexInvalidChars = new Regex("[~,/,|,.,:,;,?,\\,´,`,*,%,',\"]");

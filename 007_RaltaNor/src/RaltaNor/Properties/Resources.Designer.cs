@@ -116,5 +116,35 @@ namespace RaltaNor.Properties {
                 return ResourceManager.GetString("str_www_dalnenex_com", resourceCulture);
             }
         }
+        
+        public static string str_An_error_occurred_Do_you_want_to_send_an_error_report {
+            get {
+                return ResourceManager.GetString("str_An_error_occurred_Do_you_want_to_send_an_error_report", resourceCulture);
+            }
+        }
+        
+        public static string str_Cancel {
+            get {
+                return ResourceManager.GetString("str_Cancel", resourceCulture);
+            }
+        }
+        
+        public static string str_Close {
+            get {
+                return ResourceManager.GetString("str_Close", resourceCulture);
+            }
+        }
+        
+        public static string str_Send_report {
+            get {
+                return ResourceManager.GetString("str_Send_report", resourceCulture);
+            }
+        }
+        
+        public static string str_Show_details {
+            get {
+                return ResourceManager.GetString("str_Show_details", resourceCulture);
+            }
+        }
     }
 }

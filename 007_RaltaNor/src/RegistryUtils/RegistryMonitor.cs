@@ -1,0 +1,112 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Microsoft.Win32;
+
+namespace RegistryUtils
+{
+    /// <summary>
+    /// Watches one registry key and raises RegChanged, on its own background thread, when the key
+    /// changes. The key is read again at a short interval and compared with what was read before:
+    /// its values when the filter holds Value, the names of its subkeys when it holds Key.
+    /// Attribute and Security changes are not seen. Creating or deleting the key counts as a change.
+    /// </summary>
+    public class RegistryMonitor : IDisposable
+    {
+        private static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(200);
+
+        private readonly RegistryHive hive_;
+        private readonly string subKey_;
+        private Thread thread_;
+        private ManualResetEvent stopEvent_;
+
+        public event EventHandler RegChanged;
+
+        public RegChangeNotifyFilter RegChangeNotifyFilter { get; set; } =
+            RegChangeNotifyFilter.Key | RegChangeNotifyFilter.Attribute | RegChangeNotifyFilter.Value | RegChangeNotifyFilter.Security;
+
+        public RegistryMonitor(RegistryHive hive, string subKey)
+        {
+            hive_ = hive;
+            subKey_ = subKey;
+        }
+
+        /// <summary>
+        /// The key is read once here, so a change made right after Start is reported.
+        /// </summary>
+        public void Start()
+        {
+            if (thread_ != null)
+                return;
+
+            string lastState = ReadState();
+            var stopEvent = stopEvent_ = new ManualResetEvent(false);
+            thread_ = new Thread(() =>
+            {
+                while (!stopEvent.WaitOne(PollInterval))
+                {
+                    string state = ReadState();
+                    if (state != lastState)
+                    {
+                        lastState = state;
+                        RegChanged?.Invoke(this, EventArgs.Empty);
+                    }
+                }
+            })
+            { IsBackground = true, Name = "RegistryMonitor" };
+            thread_.Start();
+        }
+
+        /// <summary>
+        /// Returns once the watching thread has ended, so no RegChanged follows. Called from a
+        /// RegChanged handler, it does not wait for its own thread.
+        /// </summary>
+        public void Stop()
+        {
+            if (thread_ == null)
+                return;
+
+            stopEvent_.Set();
+            if (thread_ != Thread.CurrentThread)
+                thread_.Join();
+            thread_ = null;
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        private string ReadState()
+        {
+            using (RegistryKey key = RegistryKey.OpenBaseKey(hive_, RegistryView.Default).OpenSubKey(subKey_))
+            {
+                if (key == null)
+                    return null;
+
+                var state = new StringBuilder();
+                if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Value) != 0)
+                {
+                    foreach (string name in key.GetValueNames())
+                    {
+                        object value = key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                        string text = value is Array array
+                            ? string.Join(",", array.Cast<object>())
+                            : Convert.ToString(value, CultureInfo.InvariantCulture);
+                        state.Append(name).Append('=').Append(key.GetValueKind(name)).Append(':').Append(text).Append('\n');
+                    }
+                }
+                if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Key) != 0)
+                {
+                    foreach (string name in key.GetSubKeyNames())
+                    {
+                        state.Append(name).Append('\\').Append('\n');
+                    }
+                }
+                return state.ToString();
+            }
+        }
+    }
+}

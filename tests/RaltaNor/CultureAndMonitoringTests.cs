@@ -1,0 +1,71 @@
+using System;
+using System.Globalization;
+using System.Threading;
+using Microsoft.Win32;
+using Xunit;
+
+namespace RaltaNor.Tests
+{
+    [Collection("RaltaNor")]
+    public class CultureAndMonitoringTests : IDisposable
+    {
+        private readonly CultureInfo culture_ = Thread.CurrentThread.CurrentCulture;
+        private readonly CultureInfo uiCulture_ = Thread.CurrentThread.CurrentUICulture;
+
+        public CultureAndMonitoringTests()
+        {
+            TestRegistry.Reset();
+        }
+
+        public void Dispose()
+        {
+            Thread.CurrentThread.CurrentCulture = culture_;
+            Thread.CurrentThread.CurrentUICulture = uiCulture_;
+            CultureInfo.DefaultThreadCurrentCulture = null;
+            CultureInfo.DefaultThreadCurrentUICulture = null;
+        }
+
+        [Fact]
+        public void CultureSetterSetsTheStoredLanguageAndRestoresTheCultures()
+        {
+            var registry = new MagiRegistry { ActiveUILanguage = MagiRegistry.UILanguageEnum.German };
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr");
+
+            using (new CultureSetter(registry))
+            {
+                Assert.Equal("de", Thread.CurrentThread.CurrentCulture.Name);
+                Assert.Equal("de", Thread.CurrentThread.CurrentUICulture.Name);
+            }
+
+            Assert.Equal("fr", Thread.CurrentThread.CurrentCulture.Name);
+            Assert.Equal("fr", Thread.CurrentThread.CurrentUICulture.Name);
+        }
+
+        [Fact]
+        public void AnUnknownStoredLanguageIsEnglish()
+        {
+            Registry.CurrentUser.CreateSubKey(@"Software\Welvidor Oy\DalneNex for Windows").SetValue("ActiveUILanguage", "Klingon");
+
+            var registry = new MagiRegistry();
+            Assert.Equal(MagiRegistry.UILanguageEnum.English, registry.ActiveUILanguage);
+            Assert.Equal("English", registry.ActiveUILanguageDescription);
+        }
+
+        [Fact]
+        public void LanguageChangesAreReportedWhileMonitoringIsOn()
+        {
+            var monitored = new MagiRegistry();
+            var changed = new ManualResetEventSlim();
+            monitored.LanguageChanged += (sender, e) => changed.Set();
+
+            monitored.SetMonitoring(true);
+            new MagiRegistry().ActiveUILanguage = MagiRegistry.UILanguageEnum.French;
+            Assert.True(changed.Wait(TimeSpan.FromSeconds(5)));
+
+            monitored.SetMonitoring(false);
+            changed.Reset();
+            new MagiRegistry().ActiveUILanguage = MagiRegistry.UILanguageEnum.German;
+            Assert.False(changed.Wait(TimeSpan.FromSeconds(1)));
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace RaltaNor.Tests
+{
+    [Collection("RaltaNor")]
+    public class MagiErrorTests
+    {
+        public MagiErrorTests()
+        {
+            TestRegistry.Reset();
+        }
+
+        [Fact]
+        public void TableViewHasALineForEachPropertyUnderItsDisplayName()
+        {
+            new MagiRegistry { ClientID = "client-1", InstalledVersion = new Version(2, 1) };
+            var report = new MagiErrorReport { ErrorDescription = "disk full" };
+
+            Assert.Equal(new[]
+            {
+                "Client ID:\tclient-1",
+                "Windows Version:\t" + Environment.OSVersion,
+                "Browser:\t",
+                "Installed with browser:\t",
+                "DalneNex for Windows version:\t2.1",
+                "Error technical details:\tdisk full"
+            }, report.GetTableView().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public async Task ReportsArePostedAsJsonToTheGivenOrTheSettingsUri()
+        {
+            var registry = new MagiRegistry { ClientID = "client-1", ErrorReportURI = "report" };
+            using (var server = new LocalHttp(""))
+            {
+                // Without an absolute URI nobody is asked: a dialog would wait for a click.
+                Task asked = Task.Run(() => MagiErrorHandler.ShowErrorReportOptions(new MagiErrorReport()));
+                Assert.Same(asked, await Task.WhenAny(asked, Task.Delay(5000)));
+
+                MagiErrorHandler.SendErrorReport(new MagiErrorReport { Browser = "Firefox" }, server.Url + "report");
+                Assert.True(server.Requests.TryTake(out Tuple<string, string> request, 10000));
+                Assert.StartsWith("application/json", request.Item1);
+                JObject json = JObject.Parse(request.Item2);
+                Assert.Equal("client-1", (string)json["ClientID"]);
+                Assert.Equal("Firefox", (string)json["Browser"]);
+
+                registry.ErrorReportURI = server.Url + "report";
+                MagiErrorHandler.SendErrorReport(new MagiErrorReport { ErrorDescription = "disk full" });
+                Assert.True(server.Requests.TryTake(out request, 10000));
+                Assert.Equal("disk full", (string)JObject.Parse(request.Item2)["ErrorDescription"]);
+            }
+        }
+    }
+}

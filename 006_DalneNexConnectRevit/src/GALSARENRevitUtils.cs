@@ -1,7 +1,7 @@
 using DalneNex.Connect.Common;
 using RenriRix.Data;
 using Microsoft.Win32;
-using Welvidor.MagiCAD.API.V1;
+using Progman.MagiCAD.API.V1;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,7 +1,7 @@
 using DalneNex.Connect.Common;
 using Microsoft.Win32;
 using System;
-using Welvidor.RevitCommonUtils;
+using Progman.RevitCommonUtils;
 using System.Linq;
 using RenriRix.Data;
 using Autodesk.Revit.ApplicationServices;

@@ -1,7 +1,7 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Mechanical;
 using RenriRix.Interfaces;
-using Welvidor.RevitCommonUtils;
+using Progman.RevitCommonUtils;
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -46,7 +46,7 @@ namespace DalneNex.Connect.Revit.Product
             string templatePath = $@"{System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)}\FamilyTemplates"; 
             COperationResult copResult = new CFamilyCreator(application, uiDocument.Document, templatePath).CreateFamily(pds, transaction, ref familySymbol);
 
-            if (copResult.result == COperationResult.ResultType.opError)
+            if (copResult.result == COperationResult.ResultType.Failed)
             {
                 transaction.RollBack();
                 string description = String.Join(Environment.NewLine, copResult.Select(o => $"{o.objectId}: {o.description}"));

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using RenriRix.Interfaces;
-using Welvidor.RevitCommonUtils;
+using Progman.RevitCommonUtils;
 using Family = Autodesk.Revit.DB.Family;
 using UIDocument = Autodesk.Revit.UI.UIDocument;
 

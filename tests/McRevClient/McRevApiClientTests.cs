@@ -56,7 +56,7 @@ namespace DalneNex.Tests.McRevClient
         [Fact]
         public void NothingIsRegisteredWhenTheServiceIsNotAMultiServerService()
         {
-            ExternalService plainService = new ExternalService(ApiAccessService.ApiServiceId, "MagiCAD API");
+            ExternalService plainService = new ExternalService(ApiAccessService.ApiServiceId);
             ExternalServiceRegistry.RegisterService(plainService);
 
             new McRevApiClient(null).Initalize(application);

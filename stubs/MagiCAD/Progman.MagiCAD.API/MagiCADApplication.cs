@@ -34,7 +34,7 @@ namespace Progman.MagiCAD.API
 
         private bool granting;
 
-        public ApiAccessService() : base(ApiServiceId, "MagiCAD API")
+        public ApiAccessService() : base(ApiServiceId)
         {
         }
 

@@ -38,6 +38,7 @@ namespace RenriRix
             // The authenticator is created during runtime setup, so it must already be assigned
             // here; every instance shares that one static token provider.
             BrowserControl = new DalneNexBrowser(Authenticator);
+            ErrorHandler.BrowserClient = this;
             BrowserControl.Loaded += BrowserControlWindowLoaded;
             BrowserControl.Closing += BrowserControlWindowOnClosing;
         }
@@ -200,7 +201,7 @@ namespace RenriRix
             // The URL is chosen in order: an explicit landing page URL, then a configured URL
             // looked up by landing page key, then the default landing page. A key that resolves to
             // null also falls through to the default.
-            string url = connectionInfo.LandingPageUrl ?? ((connectionInfo.LandingPageKey != null) ? ConfigManager.GetUrl(connectionInfo.LandingPageKey.Value) : null) ?? ConfigManager.GetUrl(DalneNexUrl.LandingPage);
+            string url = connectionInfo.LandingPageUrl ?? ((connectionInfo.LandingPageKey != null) ? ConfigManager.GetUrl(connectionInfo.LandingPageKey) : null) ?? ConfigManager.GetUrl(DalneNexUrl.LandingPage);
             if (!string.IsNullOrWhiteSpace(connectionInfo.SubPage))
                 url += connectionInfo.SubPage;
             // This call blocks until the modal window closes. By then FunctionInvoker has set

@@ -181,12 +181,12 @@ namespace RenriRix.Utils.QPD
         {
             if (asArray)
             {
-                // Type.GetType with no assembly name searches only the calling assembly and
-                // mscorlib; false returns null instead of throwing.
-                return Type.GetType(string.Format("MagiQpd.{0}[]", className), false);
+                // The classes are looked up in the library's own assembly; false returns null
+                // instead of throwing.
+                return typeof(MagiQpd.aid).Assembly.GetType(string.Format("MagiQpd.{0}[]", className), false);
             }
 
-            return Type.GetType(string.Format("MagiQpd.{0}", className), false);
+            return typeof(MagiQpd.aid).Assembly.GetType(string.Format("MagiQpd.{0}", className), false);
         }
 
 

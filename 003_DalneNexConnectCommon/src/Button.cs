@@ -24,6 +24,7 @@ namespace DalneNex.Connect.Common
         public Image LargeImage { get; set; }
         public Image Image { get; set; }
         public bool UseMagiCAD { get; set; }
+        public bool MenuSeparator { get; set; }
         public List<ProductProperties> PartProperties { get; set; }
     }
 }

@@ -19,7 +19,10 @@ namespace DalneNex.Connect.Common
         public enum ApplicationType
         {
             DalneNex,
-            SelTool
+            SelTool,
+            Plugin,
+            Welvidor,
+            Hood
         }
     }
 }

@@ -7,6 +7,7 @@ using MagiQpd;
 using MagiCAD.Plugins.MagiDefines;
 using MagiQpdSrv;
 using RenriRix.Utils;
+using QPD = RenriRix.Utils.QPD;
 using System.IO;
 
 namespace DalneNex.Connect.Common

@@ -139,8 +139,8 @@ namespace DalneNex.Connect.Revit
                     Cast<Level>().
                     Select(l => new KeyValuePair<string, string>(l.Name, l.Id.ToString())).
                     ToList();
-                HoodInsertView view = new HoodInsertView(hood, isImported: true, levels: levels);
-                if (view.ShowHoodView(ref hood))
+                HoodInsertView view = new HoodInsertView(hood, isImport: true, levels: levels);
+                if (view.ShowHoodView(out hood))
                 {
                   InsertHood(hood, isImport: true);
                 }

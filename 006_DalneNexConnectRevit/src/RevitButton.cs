@@ -21,12 +21,12 @@ namespace DalneNex.Connect.Revit
     public string Path { get; set; }
 
     /// <summary>
-    /// Help is valid only when noInfo has an empty path, or any other type has a non-empty path.
+    /// Help is valid only when None has an empty path, or any other type has a non-empty path.
     /// </summary>
     public bool IsValid()
     {
-      return (Type == RevitButtonHelpType.noInfo && string.IsNullOrEmpty(Path))
-                  || (Type != RevitButtonHelpType.noInfo && !string.IsNullOrEmpty(Path));
+      return (Type == RevitButtonHelpType.None && string.IsNullOrEmpty(Path))
+                  || (Type != RevitButtonHelpType.None && !string.IsNullOrEmpty(Path));
     }
   }
 }

@@ -50,7 +50,7 @@ namespace DalneNex.Connect.Revit
 
                 if (btn.Help != null && btn.Help.IsValid())
                 {
-                    pushButtonData.SetContextualHelp(new ContextualHelp(btn.Help.Type, btn.Help.Path));
+                    pushButtonData.SetContextualHelp(new ContextualHelp((ContextualHelpType)btn.Help.Type, btn.Help.Path));
                 }
 
                 if (splitButton == null)

@@ -18,7 +18,6 @@ using MEPSystem = Autodesk.Revit.DB.Mechanical.MechanicalSystem;
 using UIDocument = Autodesk.Revit.UI.UIDocument;
 using XYZ = Autodesk.Revit.DB.XYZ;
 using RenriRix.Interfaces;
-using RenriRix.Classes;
 using RenriRix;
 
 namespace DalneNex.Connect.Revit.Product.Hood

@@ -40,10 +40,10 @@ namespace DalneNex.Connect.Revit.Dalnebex
                     ClassName = "DalneNex.Connect.Revit.Dalnebex.Search",
                     LongDescription = string.Empty,
                     ToolTip = "Search products with Dalnebex DalneNex Selection Tool and insert selected product to project.",
-                    ToolTipImage = Resources.Dalnebex,
-                    Image = Resources.Dalnebex_16x16, 
-                    LargeImage = Resources.Dalnebex_32x32,
-                    UseBelviLix = true,
+                    ToolTipImage = Properties.Resources.Dalnebex,
+                    Image = Properties.Resources.Dalnebex_16x16, 
+                    LargeImage = Properties.Resources.Dalnebex_32x32,
+                    UseMagiCAD = true,
                     ConnSettings = new ConnectionSettings()
                     {
                         PluginVersion = Utils.GetVersionNumber(Assembly.GetExecutingAssembly()),
@@ -51,7 +51,7 @@ namespace DalneNex.Connect.Revit.Dalnebex
                     },
                     Help = new RevitButtonHelp()
                     {
-                        Type = RevitButtonHelpType.URL,
+                        Type = RevitButtonHelpType.Url,
                         Path = ConfigManager.GetUrl("DalnebexMCSTHelp"),
                     },
                 },

@@ -387,7 +387,7 @@ namespace ElbeTix
                 Registry.RSSFeedRegion = "Europe (in English)";
                 Registry.RSSFeedLastUpdateTime = Registry.RSSFeedLatestShownNewsTime = DateTime.UtcNow;
                 Registry.IsTraySettingsDefined = true;
-                Registry.ActiveUILanguage = Registry.BelviLixUILanguage;
+                Registry.ActiveUILanguage = Registry.MagiCADUILanguage;
             }
             else
             { 
@@ -662,7 +662,7 @@ namespace ElbeTix
             {
                 MagiUtils.ShowDebugMsg("start install/uninstall");
                 if (!Registry.IsTraySettingsDefined)
-                    Registry.ActiveUILanguage = Registry.BelviLixUILanguage;
+                    Registry.ActiveUILanguage = Registry.MagiCADUILanguage;
                 Registry.SetCulture();
                 OldVersion = Registry.InstalledVersion;
                 NewVersion = AssemblyVersion;

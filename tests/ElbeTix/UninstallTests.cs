@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Newtonsoft.Json.Linq;
+using RestartManagerWrapper;
+using Xunit;
+
+namespace ElbeTix.Tests
+{
+    // ElbeTix runs as its own process, as a user starts it, with its own home, registry and
+    // telemetry folder. Nothing holds its files open and debug mode is off, so it shows no dialog.
+    public class UninstallTests : IDisposable
+    {
+        private readonly string scratch_ = Path.Combine(Path.GetTempPath(), "elbetix-" + Guid.NewGuid().ToString("N"));
+
+        private string Home => Path.Combine(scratch_, "home");
+        private string AppData => Path.Combine(Home, ".config");
+
+        public void Dispose()
+        {
+            if (Directory.Exists(scratch_))
+                Directory.Delete(scratch_, true);
+        }
+
+        // Mono keeps the user's hive as one folder a key, named in lowercase, with its values in values.xml.
+        private string KeyFolder(string key) => Path.Combine(Home, ".mono", "registry", "CurrentUser", key.Replace('\\', '/').ToLowerInvariant());
+
+        private void WriteKey(string key, params string[] namesAndValues)
+        {
+            Directory.CreateDirectory(KeyFolder(key));
+            var values = new XElement("values");
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+                values.Add(new XElement("value", new XAttribute("name", namesAndValues[i]), new XAttribute("type", "string"), namesAndValues[i + 1]));
+            values.Save(Path.Combine(KeyFolder(key), "values.xml"));
+        }
+
+        private string CreateFile(params string[] path)
+        {
+            string file = Path.Combine(new[] { AppData }.Concat(path).ToArray());
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "x");
+            return file;
+        }
+
+        private void RecordPlugin(string platform, string module, string config)
+        {
+            WriteKey(@"Software\Welvidor Oy\DalneNex for Windows\InstalledPlugins\" + Guid.NewGuid(), "InstallPath1", module, "InstallPath2", config,
+                "PlatformType", platform, "PlatformVersion", "2020", "PluginVersion", "1.0.0.0", "ToBeRemoved", "0");
+        }
+
+        [Fact]
+        public void UninstallRemovesPluginsFoldersAndSettingsAndReportsIt()
+        {
+            string app = Path.GetDirectoryName(CreateFile("Welvidor Oy", "DalneNex for Windows", "LocalServer", "MagiLocalServer.exe"));
+            string uninstaller = Path.GetDirectoryName(CreateFile("Welvidor Oy", "DalneNex for Windows Uninstaller", "ElbeTix.exe"));
+            string revit = Path.GetDirectoryName(CreateFile("Autodesk", "Revit", "Addins", "2020", "DalneNexForWindows_v1_0_0_0", "DalneNexPluginRevit2020.dll"));
+            string revitConfig = CreateFile("Autodesk", "Revit", "Addins", "2020", "DalneNexForWindows_v1_0_0_0.addin");
+            string acad = Path.GetDirectoryName(CreateFile("Autodesk", "ApplicationPlugins", "DalneNex2020_v1_0_0_0.bundle", "PackageContents.xml"));
+            WriteKey(@"Software\Welvidor Oy\DalneNex for Windows", "InstallationPath", Path.GetDirectoryName(app) + "/", "UninstallerPath", uninstaller + "/",
+                "LocalServerPath", Path.Combine(app, "MagiLocalServer.exe"), "CurrentVersion", "2.1.0.0");
+            RecordPlugin("Revit", revit, revitConfig);
+            RecordPlugin("Autocad", acad, Path.Combine(acad, "PackageContents.xml"));
+
+            var start = new ProcessStartInfo("mono", "\"" + typeof(RestartManager).Assembly.Location + "\" Uninstall=1 ClientID=abc Browser=firefox") { UseShellExecute = false };
+            start.EnvironmentVariables["HOME"] = Home;
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(scratch_, "machine");
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["MAGITELEMETRY_FOLDER"] = scratch_;
+            using (Process uninstall = Process.Start(start))
+            {
+                bool exited = uninstall.WaitForExit(120000);
+                if (!exited)
+                    uninstall.Kill();
+                Assert.True(exited, "the uninstaller did not end (a dialog is open?)");
+                Assert.Equal(0, uninstall.ExitCode);
+            }
+
+            foreach (string folder in new[] { Path.GetDirectoryName(app), uninstaller, revit, acad })
+                Assert.False(Directory.Exists(folder), folder);
+            Assert.False(File.Exists(revitConfig));
+            // The telemetry at the end opens the settings anew, which makes their key again, empty.
+            string settings = KeyFolder(@"Software\Welvidor Oy\DalneNex for Windows");
+            Assert.Empty(Directory.EnumerateFileSystemEntries(settings));
+            JObject sent = JObject.Parse(File.ReadAllLines(Path.Combine(scratch_, "events.jsonl")).Single());
+            Assert.Equal("DalneNexUninstallEvent", (string)sent["Event"]);
+            JToken data = sent["Data"];
+            Assert.Equal(new[] { "abc", "firefox", "2", "1", "True", "" },
+                new[] { data["ClientID"], data["Browser"], data["OldVersion"]["Major"], data["OldVersion"]["Minor"], data["UnInstallationSuccessful"], data["UnInstallationErrorMessage"] }.Select(v => (string)v));
+        }
+    }
+}

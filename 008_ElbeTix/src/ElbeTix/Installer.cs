@@ -198,7 +198,7 @@ namespace ElbeTix
             {
                 List<string> files = isDirectory ? Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories).ToList() : new List<string>() { path };
 
-                List<string> processInfo = RestartManager.EnumerateProcessesUsingFiles(files.ToArray()).Where(p => p != null && p.Id != 0 && !p.HasExited).Select(p => !String.IsNullOrEmpty(p.MainWindowTitle) ? p.MainWindowTitle : p.ProcessName).ToList();
+                List<string> processInfo = RestartManager.EnumerateProcessesUsingFiles(files.ToArray()).Where(p => p != null && p.Id != 0 && !p.HasExited).Select(p => p.MainWindowHandle != IntPtr.Zero && !String.IsNullOrEmpty(p.MainWindowTitle) ? p.MainWindowTitle : p.ProcessName).ToList();
 
                 // delete local server if it is the only process which has files open.
                 if (processInfo.Count > 0 && !processInfo.Where(p => p == Path.GetFileNameWithoutExtension(LocalServerExeName) || p == Path.GetFileNameWithoutExtension(SystemTrayAppExeName)).Any())

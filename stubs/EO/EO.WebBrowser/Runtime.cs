@@ -19,11 +19,6 @@ namespace EO.Base
 
     public class ExceptionEventArgs : EventArgs
     {
-        public ExceptionEventArgs(Exception errorException)
-        {
-            ErrorException = errorException;
-        }
-
         public Exception ErrorException { get; }
     }
 }

@@ -60,18 +60,7 @@ namespace EO.WebBrowser
     {
         public Shortcut(int commandId, KeyCode key, bool control, bool alt, bool shift)
         {
-            CommandId = commandId;
-            Key = key;
-            Control = control;
-            Alt = alt;
-            Shift = shift;
         }
-
-        public int CommandId { get; }
-        public KeyCode Key { get; }
-        public bool Control { get; }
-        public bool Alt { get; }
-        public bool Shift { get; }
     }
 
     /// <summary>
@@ -97,12 +86,7 @@ namespace EO.WebBrowser
     {
         public MenuItem(string text, int commandId)
         {
-            Text = text;
-            CommandId = commandId;
         }
-
-        public string Text { get; }
-        public int CommandId { get; }
     }
 
     public class Menu

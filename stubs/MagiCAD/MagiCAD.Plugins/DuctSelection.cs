@@ -2,7 +2,7 @@
 // it. DuctSelection lets the user pick ducts, showing the tip in the status bar; what is not a duct
 // is left out of the pick, and Esc gives null. SystemTypeConverter classifies a duct system by the
 // flow through a terminal's connector: air flowing into a supply terminal is supply, out of a
-// return or exhaust terminal extract, and the other way round their return.
+// return terminal extract, and the other way round their return.
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -45,7 +45,6 @@ namespace MagiCAD.Plugins.Revit.BL
                 case DuctSystemType.SupplyAir:
                     return flowDirection == FlowDirectionType.In ? EWA_SystemType.SUPPLY : EWA_SystemType.SUPPLY_RETURN;
                 case DuctSystemType.ReturnAir:
-                case DuctSystemType.ExhaustAir:
                     return flowDirection == FlowDirectionType.Out ? EWA_SystemType.EXTRACT : EWA_SystemType.EXTRACT_RETURN;
                 default:
                     return EWA_SystemType.UNDEFINED;

@@ -92,7 +92,7 @@ namespace Progman.MagiCAD.API.V1
                 return ApiStatusCode.ProtocollProductUnknown;
             }
 
-            Dataset[productId] = new DatasetProduct { PartClass = partClass, DeviceType = deviceType, QpdData = qpdStream.ToArray() };
+            Dataset[productId] = new DatasetProduct { PartClass = partClass, QpdData = qpdStream.ToArray() };
             return ApiStatusCode.Ok;
         }
 
@@ -112,8 +112,6 @@ namespace Progman.MagiCAD.API.V1
     public class DatasetProduct
     {
         public int PartClass { get; set; }
-
-        public string DeviceType { get; set; }
 
         public byte[] QpdData { get; set; }
     }

@@ -20,14 +20,14 @@ namespace Progman.RevitCommonUtils
         }
 
         /// <summary>
-        /// Returns the instances placed, or null when the user cancelled before placing any. Every
-        /// point the user clicks gets an instance, whatever singleInstance says.
+        /// Returns the instances placed, or null when the user cancelled before placing any. A single
+        /// instance placement ends after the first point the user clicks.
         /// </summary>
         public List<Element> placeInstances(bool singleInstance = false)
         {
             try
             {
-                return uiDocument.PromptForFamilyInstancePlacement(familySymbol).Select(uiDocument.Document.GetElement).ToList();
+                return uiDocument.PromptForFamilyInstancePlacement(familySymbol, singleInstance ? 1 : int.MaxValue).Select(uiDocument.Document.GetElement).ToList();
             }
             catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {

@@ -24,11 +24,7 @@ namespace MagiQpd
         public const uint AirTerminal = 4478017;      // ATD
         public const uint Damper = 5262660;           // DMP
         public const uint KitchenHood = 4476744;      // HOD
-        public const uint Radiator = 4473170;         // RAD
-        public const uint Valve = 5655638;            // VLV
         public const uint Luminaire = 5068108;        // LUM
-        public const uint Socket = 5524307;           // SKT
-        public const uint DistributionBox = 5784132;  // DBX
         public const uint QmodelAttachment = 4476241; // QMD: records holding a Qmodel (.qmd) file
     }
 

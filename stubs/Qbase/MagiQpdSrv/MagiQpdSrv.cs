@@ -12,18 +12,13 @@ namespace MagiQpdSrv
         PCId_AirTerminal,
         PCId_Damper,
         PCId_KitchenHood,
-        PCId_Radiator,
-        PCId_Valve,
         PCId_Luminaire,
-        PCId_Socket,
-        PCId_DistributionBox,
     }
 
     public enum disciplineId
     {
         DId_notYetInitialized = 0,
         MMId_VentilationDiscipline,
-        MMId_PipingDiscipline,
         MMId_ElectricalDiscipline,
         SSId_ElectricalDiscipline,
         DDId_ElectricalDiscipline,
@@ -56,11 +51,7 @@ namespace MagiQpdSrv
             { partClassId.PCId_AirTerminal, cid.AirTerminal },
             { partClassId.PCId_Damper, cid.Damper },
             { partClassId.PCId_KitchenHood, cid.KitchenHood },
-            { partClassId.PCId_Radiator, cid.Radiator },
-            { partClassId.PCId_Valve, cid.Valve },
             { partClassId.PCId_Luminaire, cid.Luminaire },
-            { partClassId.PCId_Socket, cid.Socket },
-            { partClassId.PCId_DistributionBox, cid.DistributionBox },
         };
 
         /// <summary>
@@ -91,15 +82,8 @@ namespace MagiQpdSrv
                 case partClassId.PCId_Damper:
                 case partClassId.PCId_KitchenHood:
                     return disciplineId.MMId_VentilationDiscipline;
-                case partClassId.PCId_Radiator:
-                case partClassId.PCId_Valve:
-                    return disciplineId.MMId_PipingDiscipline;
                 case partClassId.PCId_Luminaire:
                     return disciplineId.MMId_ElectricalDiscipline;
-                case partClassId.PCId_Socket:
-                    return disciplineId.SSId_ElectricalDiscipline;
-                case partClassId.PCId_DistributionBox:
-                    return disciplineId.DDId_ElectricalDiscipline;
                 default:
                     return disciplineId.DId_notYetInitialized;
             }

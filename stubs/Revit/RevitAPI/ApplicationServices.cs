@@ -74,7 +74,7 @@ namespace Autodesk.Revit.ApplicationServices
         /// </summary>
         public void RaiseDocumentOpened(Document document)
         {
-            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
+            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs());
         }
     }
 
@@ -84,11 +84,5 @@ namespace Autodesk.Revit.ApplicationServices
 
     public class DocumentOpenedEventArgs : EventArgs
     {
-        public DocumentOpenedEventArgs(Document document)
-        {
-            Document = document;
-        }
-
-        public Document Document { get; }
     }
 }

@@ -40,12 +40,9 @@ namespace Autodesk.Revit.DB
         public Category(BuiltInCategory id)
         {
             Id = new ElementId((int)id);
-            Name = id.ToString();
         }
 
         public ElementId Id { get; }
-
-        public string Name { get; }
     }
 
     public class Element
@@ -141,13 +138,9 @@ namespace Autodesk.Revit.DB
 
         public int AsInteger() => value is int i ? i : 0;
 
-        public string AsString() => value as string;
-
         public bool Set(double newValue) => Set(StorageType.Double, newValue);
 
         public bool Set(int newValue) => Set(StorageType.Integer, newValue);
-
-        public bool Set(string newValue) => Set(StorageType.String, newValue);
 
         private bool Set(StorageType storageType, object newValue)
         {
@@ -179,8 +172,6 @@ namespace Autodesk.Revit.DB
         public double Y { get; }
 
         public double Z { get; }
-
-        public override string ToString() => $"({X}, {Y}, {Z})";
     }
 
     public abstract class Location

@@ -25,8 +25,7 @@ namespace Autodesk.Revit.DB
     public enum StorageType
     {
         Integer,
-        Double,
-        String
+        Double
     }
 
     public enum ViewType

@@ -16,7 +16,6 @@ namespace Autodesk.Revit.DB
 
     public enum Domain
     {
-        DomainUndefined,
         DomainHvac
     }
 

@@ -3,10 +3,8 @@ namespace Autodesk.Revit.DB.Mechanical
 {
     public enum DuctSystemType
     {
-        UndefinedSystemType,
         SupplyAir,
-        ReturnAir,
-        ExhaustAir
+        ReturnAir
     }
 
     public class MechanicalSystem : MEPSystem

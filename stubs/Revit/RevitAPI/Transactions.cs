@@ -93,8 +93,6 @@ namespace Autodesk.Revit.DB
 
         internal string Name { get; }
 
-        public TransactionStatus GetStatus() => status;
-
         public TransactionStatus Start()
         {
             if (status != TransactionStatus.Uninitialized || document.OpenTransaction != null)

@@ -25,11 +25,8 @@ namespace Autodesk.Revit.UI
     {
         public ContextualHelp(ContextualHelpType helpType, string helpPath)
         {
-            HelpType = helpType;
             HelpPath = helpPath;
         }
-
-        public ContextualHelpType HelpType { get; }
 
         public string HelpPath { get; }
     }

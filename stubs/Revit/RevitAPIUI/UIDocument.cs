@@ -33,10 +33,11 @@ namespace Autodesk.Revit.UI
         public Queue<IList<XYZ>> Placements { get; } = new Queue<IList<XYZ>>();
 
         /// <summary>
-        /// Places an instance of the symbol at each point of the next set placement, in a
-        /// transaction of its own, and returns their ids. Cancelled when no placement is set.
+        /// Places an instance of the symbol at each point of the next set placement, at most
+        /// maxInstances of them, in a transaction of its own, and returns their ids. Cancelled when
+        /// no placement is set.
         /// </summary>
-        public IList<ElementId> PromptForFamilyInstancePlacement(FamilySymbol symbol)
+        public IList<ElementId> PromptForFamilyInstancePlacement(FamilySymbol symbol, int maxInstances = int.MaxValue)
         {
             Console.WriteLine($"Place {symbol.Name}: click points, Esc to finish.");
             if (Placements.Count == 0)
@@ -46,7 +47,7 @@ namespace Autodesk.Revit.UI
             Transaction transaction = new Transaction(Document, "Place " + symbol.Name);
             transaction.Start();
             symbol.Activate();
-            List<ElementId> ids = Placements.Dequeue().Select(point => Document.Create.NewFamilyInstance(point, symbol, ActiveView?.GenLevel, StructuralType.NonStructural).Id).ToList();
+            List<ElementId> ids = Placements.Dequeue().Take(maxInstances).Select(point => Document.Create.NewFamilyInstance(point, symbol, ActiveView?.GenLevel, StructuralType.NonStructural).Id).ToList();
             transaction.Commit();
             return ids;
         }

@@ -13,29 +13,13 @@ namespace RenriRix
     public static class ConfigManager
     {
         private static readonly object settingsLock = new object();
-        private static string settingsFile = Path.Combine(Path.GetDirectoryName(typeof(ConfigManager).Assembly.Location), "RenriRix.settings.json");
+        private static readonly string settingsFile = Path.Combine(Path.GetDirectoryName(typeof(ConfigManager).Assembly.Location), "RenriRix.settings.json");
         private static Settings settings;
 
         /// <summary>
         /// The folder of the browser engine's cache.
         /// </summary>
         public static string GALSARENTempPath { get; set; }
-
-        /// <summary>
-        /// Another file is read from the next look-up on.
-        /// </summary>
-        public static string SettingsFile
-        {
-            get { return settingsFile; }
-            set
-            {
-                lock (settingsLock)
-                {
-                    settingsFile = value;
-                    settings = null;
-                }
-            }
-        }
 
         public static string GetUrl(DalneNexUrl key)
         {

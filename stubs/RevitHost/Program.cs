@@ -3,7 +3,8 @@
 // raises ApplicationInitialized, prints the ribbon that was built, runs the manifest's command (or a
 // ribbon button's) on a small document with a level and a floor plan, raises ApplicationClosing and
 // calls OnShutdown. With --magicad, MagiCAD (the MagiCAD stand-in's API side) is installed for the
-// run: its manifest MagiCAD.addin is written to the machine's add-ins folder and loaded first.
+// run: its manifest MagiCAD.addin is written to the machine's add-ins folder and loaded first, and
+// removed at the end with the folders made for it.
 //
 // Start: RevitHost.exe <add-in manifest> [--magicad] [--run <command class or button name>]
 using System;
@@ -40,10 +41,14 @@ namespace RevitHost
             bool magicad = args.Contains("--magicad");
             string wanted = args.SkipWhile(a => a != "--run").Skip(1).FirstOrDefault();
             string magicadManifest = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Autodesk", "Revit", "Addins", VersionNumber, "MagiCAD.addin");
+            // The folders that the manifest's folder is made with, deepest first.
+            List<string> made = new List<string>();
             try
             {
                 if (magicad)
                 {
+                    for (string folder = Path.GetDirectoryName(magicadManifest); !Directory.Exists(folder); folder = Path.GetDirectoryName(folder))
+                        made.Add(folder);
                     Directory.CreateDirectory(Path.GetDirectoryName(magicadManifest));
                     new XDocument(new XElement("RevitAddIns", new XElement("AddIn", new XAttribute("Type", "Application"),
                         new XElement("Assembly", typeof(MagiCADApplication).Assembly.Location),
@@ -85,6 +90,8 @@ namespace RevitHost
                 if (magicad)
                 {
                     File.Delete(magicadManifest);
+                    foreach (string folder in made.TakeWhile(f => !Directory.EnumerateFileSystemEntries(f).Any()))
+                        Directory.Delete(folder);
                 }
             }
         }

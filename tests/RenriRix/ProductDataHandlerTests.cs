@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using MagiQpd;
 using Qbase;
 using RenriRix;
@@ -14,30 +13,21 @@ using RenriRix.Utils.QPD;
 using RenriRix.Utils.QPD.Data;
 using Xunit;
 
-namespace DalneNex.Tests.RenriRixTests
+namespace DalneNex.Tests.RenriRix
 {
     /// <summary>
-    /// Runs the portal stand-in on a free port of this machine, serving a folder of QPD files, and
-    /// points RenriRix's settings at it.
+    /// Runs the portal stand-in, serving a folder of QPD files, on the port that RenriRix's shipped
+    /// settings name.
     /// </summary>
-    [Collection("RenriRix settings")]
     public class ProductDataHandlerTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "portal-" + Guid.NewGuid().ToString("N"));
-        private readonly string shippedSettings = ConfigManager.SettingsFile;
         private readonly Process portal;
 
         public ProductDataHandlerTests()
         {
             Directory.CreateDirectory(folder);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string settings = Path.Combine(folder, "RenriRix.settings.json");
-            File.WriteAllText(settings, File.ReadAllText(shippedSettings).Replace("127.0.0.1:8080", "127.0.0.1:" + port));
-            ConfigManager.SettingsFile = settings;
-
+            int port = new Uri(ConfigManager.GetUrl(DalneNexUrl.Token)).Port;
             ProcessStartInfo start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Portal.exe"), string.Format("{0} \"{1}\"", port, folder))
             {
                 UseShellExecute = false,
@@ -49,7 +39,6 @@ namespace DalneNex.Tests.RenriRixTests
 
         public void Dispose()
         {
-            ConfigManager.SettingsFile = shippedSettings;
             portal.Kill();
             portal.WaitForExit();
             portal.Dispose();

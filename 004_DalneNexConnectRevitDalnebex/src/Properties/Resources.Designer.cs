@@ -23,16 +23,28 @@ namespace DalneNex.Connect.Revit.Dalnebex.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap Dalnebex => (System.Drawing.Bitmap)ResourceManager.GetObject("Dalnebex");
+        internal static System.Drawing.Bitmap Dalnebex {
+            get {
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("Dalnebex");
+            }
+        }
         
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap Dalnebex_16x16 => (System.Drawing.Bitmap)ResourceManager.GetObject("Dalnebex_16x16");
+        internal static System.Drawing.Bitmap Dalnebex_16x16 {
+            get {
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("Dalnebex_16x16");
+            }
+        }
         
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap Dalnebex_32x32 => (System.Drawing.Bitmap)ResourceManager.GetObject("Dalnebex_32x32");
+        internal static System.Drawing.Bitmap Dalnebex_32x32 {
+            get {
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("Dalnebex_32x32");
+            }
+        }
     }
 }

@@ -23,16 +23,28 @@ namespace DalneNex.Connect.Revit.Welvidor.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap DalneNex => (System.Drawing.Bitmap)ResourceManager.GetObject("DalneNex");
+        internal static System.Drawing.Bitmap DalneNex {
+            get {
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("DalneNex");
+            }
+        }
         
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap Search_16x16 => (System.Drawing.Bitmap)ResourceManager.GetObject("Search_16x16");
+        internal static System.Drawing.Bitmap Search_16x16 {
+            get {
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("Search_16x16");
+            }
+        }
         
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap Search_32x32 => (System.Drawing.Bitmap)ResourceManager.GetObject("Search_32x32");
+        internal static System.Drawing.Bitmap Search_32x32 {
+            get {
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("Search_32x32");
+            }
+        }
     }
 }

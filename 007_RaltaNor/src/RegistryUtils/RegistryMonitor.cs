@@ -13,14 +13,14 @@ namespace RegistryUtils
     /// its values when the filter holds Value, the names of its subkeys when it holds Key.
     /// Attribute and Security changes are not seen. Creating or deleting the key counts as a change.
     /// </summary>
-    public class RegistryMonitor : IDisposable
+    public class RegistryMonitor
     {
         private static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(200);
 
-        private readonly RegistryHive hive_;
-        private readonly string subKey_;
-        private Thread thread_;
-        private ManualResetEvent stopEvent_;
+        private readonly RegistryHive hive;
+        private readonly string subKey;
+        private Thread thread;
+        private ManualResetEvent stopEvent;
 
         public event EventHandler RegChanged;
 
@@ -29,8 +29,8 @@ namespace RegistryUtils
 
         public RegistryMonitor(RegistryHive hive, string subKey)
         {
-            hive_ = hive;
-            subKey_ = subKey;
+            this.hive = hive;
+            this.subKey = subKey;
         }
 
         /// <summary>
@@ -38,14 +38,14 @@ namespace RegistryUtils
         /// </summary>
         public void Start()
         {
-            if (thread_ != null)
+            if (thread != null)
                 return;
 
             string lastState = ReadState();
-            var stopEvent = stopEvent_ = new ManualResetEvent(false);
-            thread_ = new Thread(() =>
+            var stop = stopEvent = new ManualResetEvent(false);
+            thread = new Thread(() =>
             {
-                while (!stopEvent.WaitOne(PollInterval))
+                while (!stop.WaitOne(PollInterval))
                 {
                     string state = ReadState();
                     if (state != lastState)
@@ -56,7 +56,7 @@ namespace RegistryUtils
                 }
             })
             { IsBackground = true, Name = "RegistryMonitor" };
-            thread_.Start();
+            thread.Start();
         }
 
         /// <summary>
@@ -65,23 +65,18 @@ namespace RegistryUtils
         /// </summary>
         public void Stop()
         {
-            if (thread_ == null)
+            if (thread == null)
                 return;
 
-            stopEvent_.Set();
-            if (thread_ != Thread.CurrentThread)
-                thread_.Join();
-            thread_ = null;
-        }
-
-        public void Dispose()
-        {
-            Stop();
+            stopEvent.Set();
+            if (thread != Thread.CurrentThread)
+                thread.Join();
+            thread = null;
         }
 
         private string ReadState()
         {
-            using (RegistryKey key = RegistryKey.OpenBaseKey(hive_, RegistryView.Default).OpenSubKey(subKey_))
+            using (RegistryKey key = RegistryKey.OpenBaseKey(hive, RegistryView.Default).OpenSubKey(subKey))
             {
                 if (key == null)
                     return null;

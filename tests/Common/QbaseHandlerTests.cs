@@ -1,10 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using DalneNex.Connect.Common;
 using MagiQpd;
-using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Qbase;
 using RenriRix.Data;
 using Xunit;
 
@@ -12,20 +14,14 @@ namespace DalneNex.Tests.Common
 {
     public class QbaseHandlerTests
     {
-        // A QPD stream in the Qbase stand-in's format.
-        private static MemoryStream Qpd(params object[] records)
+        // A QPD stream of the records that write makes through the Qbase stand-in's API.
+        private static MemoryStream Qpd(Action<CQbaseFile> write)
         {
-            return new MemoryStream(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { Format = "Qbase stand-in 1", Records = records })));
-        }
-
-        private static object Record(uint classId, string id, object attributes = null, byte[] attachment = null)
-        {
-            return new { ClassId = classId, Id = id, Attributes = attributes ?? new object(), Attachment = attachment };
-        }
-
-        private static object Value(string type, params object[] members)
-        {
-            return new { Type = type, Members = members };
+            CQbaseFile file = new CQbaseFile();
+            write(file);
+            MemoryStream stream = null;
+            file.writeStreamBuffer(ref stream);
+            return stream;
         }
 
         private static void AssertProductData(MemoryStream qpd, string productID, string variantID,
@@ -44,14 +40,17 @@ namespace DalneNex.Tests.Common
         [Fact]
         public void GetProductDataFindsTheProductAndReadsItsParentsFamilyName()
         {
-            MemoryStream qpd = Qpd(
-                Record(cid.KitchenHood, "F1", new Dictionary<string, object> { { "1505", Value("qbSTRING", "Hood family") } }),
-                Record(cid.KitchenHood, "P1", new Dictionary<string, object>
-                {
-                    { "1505", Value("qbSTRING", "HOOD-600") },
-                    { "1150", Value("qbINT16", 2) },
-                    { "1509", Value("qbSTRING", "F1") }
-                }));
+            MemoryStream qpd = Qpd(file =>
+            {
+                file.createRec(cid.KitchenHood, "F1");
+                file.setStr(aid.ProductCodeForHumanUsers, "Hood family");
+                file.saveRec();
+                file.createRec(cid.KitchenHood, "P1");
+                file.setStr(aid.ProductCodeForHumanUsers, "HOOD-600");
+                file.setShort(aid.SizingMode, 2);
+                file.setStr(aid.ParentProductID, "F1");
+                file.saveRec();
+            });
 
             AssertProductData(qpd, "P1", "V1", true, "KitchenHood", "HOOD-600", 2, "Hood family");
         }
@@ -59,18 +58,31 @@ namespace DalneNex.Tests.Common
         [Fact]
         public void GetProductDataByVariantWithoutCodeOrParentFallsBackToTheIds()
         {
-            AssertProductData(Qpd(Record(cid.Damper, "V2")), "P2", "V2", false, "Damper", "V2", 0, "P2");
+            AssertProductData(Qpd(file => file.createRec(cid.Damper, "V2")), "P2", "V2", false, "Damper", "V2", 0, "P2");
         }
 
         [Fact]
         public void GetQmodelWritesTheAttachmentOfTheAttachmentOrElseQmodelProduct()
         {
-            MemoryStream qpd = Qpd(
-                Record(cid.KitchenHood, "P1", new Dictionary<string, object> { { "1549", Value("qbSTRING", "A1") }, { "1525", Value("qbSTRING", "A2") } }),
-                Record(cid.KitchenHood, "P2", new Dictionary<string, object> { { "1525", Value("qbSTRING", "A2") } }),
-                Record(cid.KitchenHood, "P3"),
-                Record(cid.QmodelAttachment, "A1", attachment: new byte[] { 1, 2, 3 }),
-                Record(cid.QmodelAttachment, "A2", attachment: new byte[] { 4, 5 }));
+            MemoryStream qpd = Qpd(file =>
+            {
+                file.createRec(cid.KitchenHood, "P1");
+                file.setStr(aid.AttachmentProductID, "A1");
+                file.setStr(aid.QmodelProductID, "A2");
+                file.saveRec();
+                file.createRec(cid.KitchenHood, "P2");
+                file.setStr(aid.QmodelProductID, "A2");
+                file.saveRec();
+                file.createRec(cid.KitchenHood, "P3");
+                file.createRec(cid.QmodelAttachment, "A1");
+                file.createRec(cid.QmodelAttachment, "A2");
+            });
+            // The stand-in has no API that gives a record its attachment: the two attachments are
+            // written into its JSON, as base64 "Attachment" values of the records A1 and A2.
+            JObject content = JObject.Parse(Encoding.UTF8.GetString(qpd.ToArray()));
+            content["Records"][3]["Attachment"] = new byte[] { 1, 2, 3 };
+            content["Records"][4]["Attachment"] = new byte[] { 4, 5 };
+            qpd = new MemoryStream(Encoding.UTF8.GetBytes(content.ToString()));
 
             foreach (var expected in new[] { new { Product = "P1", Bytes = new byte[] { 1, 2, 3 } }, new { Product = "P2", Bytes = new byte[] { 4, 5 } } })
             {
@@ -92,18 +104,13 @@ namespace DalneNex.Tests.Common
         [Fact]
         public void GetConnectionPortSizesReturnsTheRecordsPortSizes()
         {
-            MemoryStream qpd = Qpd(
-                Record(cid.AirTerminal, "P1", new Dictionary<string, object>
-                {
-                    { "1647", new
-                        {
-                            Type = "qbSTRUCT",
-                            Struct = "MagiQpd.CConnectionPortSizes, MagiQpd",
-                            Members = new[] { new CConnectionPortSizes { connectionNumber = 1, diameter = 125 }, new CConnectionPortSizes { connectionNumber = 2, width = 300, height = 200 } }
-                        }
-                    }
-                }),
-                Record(cid.AirTerminal, "P2"));
+            MemoryStream qpd = Qpd(file =>
+            {
+                file.createRec(cid.AirTerminal, "P1");
+                file.setStructArray(aid.ConnectionPortSizes, new[] { new CConnectionPortSizes { connectionNumber = 1, diameter = 125 }, new CConnectionPortSizes { connectionNumber = 2, width = 300, height = 200 } });
+                file.saveRec();
+                file.createRec(cid.AirTerminal, "P2");
+            });
 
             List<CConnectionPortSizes> sizes = QbaseHandler.GetConnectionPortSizes(qpd, cid.AirTerminal, "P1");
 

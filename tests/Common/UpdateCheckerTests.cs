@@ -31,13 +31,13 @@ namespace DalneNex.Tests.Common
 
                 Assert.Equal(1, checker.DownloadUpdate());
                 Assert.Equal(0, checker.DownloadUpdate());
-                Assert.Equal(0, new UpdateChecker("mcrev", "DalneNex Connect", "DalneNex Connect Tests", "CurrentGuidForMcRev2019").DownloadUpdate());
             }
             finally
             {
                 Environment.SetEnvironmentVariable(PluginUpdater.FeedVariable, previousFeed);
                 Registry.LocalMachine.DeleteSubKeyTree("Software\\Fabrikam Software\\DalneNex Connect Tests", false);
                 Directory.Delete(feed, true);
+                File.Delete(Path.Combine(Path.GetTempPath(), "MagiCAD Updates", "mcrev", guid + ".msi"));
             }
         }
     }

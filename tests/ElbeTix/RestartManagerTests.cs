@@ -5,7 +5,7 @@ using System.Linq;
 using RestartManagerWrapper;
 using Xunit;
 
-namespace ElbeTix.Tests
+namespace DalneNex.Tests.ElbeTix
 {
     public class RestartManagerTests
     {

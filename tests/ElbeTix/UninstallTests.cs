@@ -7,21 +7,21 @@ using Newtonsoft.Json.Linq;
 using RestartManagerWrapper;
 using Xunit;
 
-namespace ElbeTix.Tests
+namespace DalneNex.Tests.ElbeTix
 {
     // ElbeTix runs as its own process, as a user starts it, with its own home, registry and
     // telemetry folder. Nothing holds its files open and debug mode is off, so it shows no dialog.
     public class UninstallTests : IDisposable
     {
-        private readonly string scratch_ = Path.Combine(Path.GetTempPath(), "elbetix-" + Guid.NewGuid().ToString("N"));
+        private readonly string scratch = Path.Combine(Path.GetTempPath(), "elbetix-" + Guid.NewGuid().ToString("N"));
 
-        private string Home => Path.Combine(scratch_, "home");
+        private string Home => Path.Combine(scratch, "home");
         private string AppData => Path.Combine(Home, ".config");
 
         public void Dispose()
         {
-            if (Directory.Exists(scratch_))
-                Directory.Delete(scratch_, true);
+            if (Directory.Exists(scratch))
+                Directory.Delete(scratch, true);
         }
 
         // Mono keeps the user's hive as one folder a key, named in lowercase, with its values in values.xml.
@@ -65,9 +65,9 @@ namespace ElbeTix.Tests
 
             var start = new ProcessStartInfo("mono", "\"" + typeof(RestartManager).Assembly.Location + "\" Uninstall=1 ClientID=abc Browser=firefox") { UseShellExecute = false };
             start.EnvironmentVariables["HOME"] = Home;
-            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(scratch_, "machine");
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(scratch, "machine");
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            start.EnvironmentVariables["MAGITELEMETRY_FOLDER"] = scratch_;
+            start.EnvironmentVariables["MAGITELEMETRY_FOLDER"] = scratch;
             using (Process uninstall = Process.Start(start))
             {
                 bool exited = uninstall.WaitForExit(120000);
@@ -83,7 +83,7 @@ namespace ElbeTix.Tests
             // The telemetry at the end opens the settings anew, which makes their key again, empty.
             string settings = KeyFolder(@"Software\Welvidor Oy\DalneNex for Windows");
             Assert.Empty(Directory.EnumerateFileSystemEntries(settings));
-            JObject sent = JObject.Parse(File.ReadAllLines(Path.Combine(scratch_, "events.jsonl")).Single());
+            JObject sent = JObject.Parse(File.ReadAllLines(Path.Combine(scratch, "events.jsonl")).Single());
             Assert.Equal("DalneNexUninstallEvent", (string)sent["Event"]);
             JToken data = sent["Data"];
             Assert.Equal(new[] { "abc", "firefox", "2", "1", "True", "" },

@@ -2,15 +2,16 @@ using System;
 using System.Globalization;
 using System.Threading;
 using Microsoft.Win32;
+using RaltaNor;
 using Xunit;
 
-namespace RaltaNor.Tests
+namespace DalneNex.Tests.RaltaNor
 {
     [Collection("RaltaNor")]
     public class CultureAndMonitoringTests : IDisposable
     {
-        private readonly CultureInfo culture_ = Thread.CurrentThread.CurrentCulture;
-        private readonly CultureInfo uiCulture_ = Thread.CurrentThread.CurrentUICulture;
+        private readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        private readonly CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
 
         public CultureAndMonitoringTests()
         {
@@ -19,8 +20,8 @@ namespace RaltaNor.Tests
 
         public void Dispose()
         {
-            Thread.CurrentThread.CurrentCulture = culture_;
-            Thread.CurrentThread.CurrentUICulture = uiCulture_;
+            Thread.CurrentThread.CurrentCulture = culture;
+            Thread.CurrentThread.CurrentUICulture = uiCulture;
             CultureInfo.DefaultThreadCurrentCulture = null;
             CultureInfo.DefaultThreadCurrentUICulture = null;
         }

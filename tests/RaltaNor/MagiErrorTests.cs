@@ -1,9 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using RaltaNor;
 using Xunit;
 
-namespace RaltaNor.Tests
+namespace DalneNex.Tests.RaltaNor
 {
     [Collection("RaltaNor")]
     public class MagiErrorTests
@@ -39,6 +40,8 @@ namespace RaltaNor.Tests
                 // Without an absolute URI nobody is asked: a dialog would wait for a click.
                 Task asked = Task.Run(() => MagiErrorHandler.ShowErrorReportOptions(new MagiErrorReport()));
                 Assert.Same(asked, await Task.WhenAny(asked, Task.Delay(5000)));
+                // Nor is a report sent: a URI that is not well formed counts as none.
+                MagiErrorHandler.SendErrorReport(new MagiErrorReport(), server.Url + "no report");
 
                 MagiErrorHandler.SendErrorReport(new MagiErrorReport { Browser = "Firefox" }, server.Url + "report");
                 Assert.True(server.Requests.TryTake(out Tuple<string, string> request, 10000));
@@ -51,6 +54,7 @@ namespace RaltaNor.Tests
                 MagiErrorHandler.SendErrorReport(new MagiErrorReport { ErrorDescription = "disk full" });
                 Assert.True(server.Requests.TryTake(out request, 10000));
                 Assert.Equal("disk full", (string)JObject.Parse(request.Item2)["ErrorDescription"]);
+                Assert.Empty(server.Requests);
             }
         }
     }

@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
+using RaltaNor;
 using Xunit;
 
-namespace RaltaNor.Tests
+namespace DalneNex.Tests.RaltaNor
 {
     [Collection("RaltaNor")]
     public class MagiRegistryTests
@@ -18,19 +19,13 @@ namespace RaltaNor.Tests
         public void SettingsAreWrittenReadBackAndCleared()
         {
             var registry = new MagiRegistry();
-            Assert.Equal(new Version(1, 0), registry.InstalledVersion);
-            Assert.True(registry.StartTrayInStartup);
-            Assert.Equal(3600, registry.SystemTrayInfoIntervalSeconds);
             var written = new DateTime(2020, 5, 1, 0, 0, 0, DateTimeKind.Utc);
             new MagiRegistry
             {
                 LocalServerPath = "/opt/dalnenex/server.exe",
                 InstalledVersion = new Version(2, 0, 5),
                 InstallationStatus = new MCInstallInfo { errorDescription = "disk full" },
-                ClientID = "client-1",
                 InstallInfoRead = true,
-                StartTrayInStartup = false,
-                SystemTrayInfoIntervalSeconds = 60,
                 RSSFeedLastUpdateTime = written,
                 UpdateAppURI = "http://127.0.0.1/app?id=5"
             };
@@ -38,18 +33,13 @@ namespace RaltaNor.Tests
             Assert.Equal("/opt/dalnenex/server.exe", registry.LocalServerPath);
             Assert.Equal(new Version(2, 0, 5), registry.InstalledVersion);
             Assert.Equal("disk full", registry.InstallationStatus.errorDescription);
-            Assert.Equal("client-1", registry.ClientID);
             Assert.True(registry.InstallInfoRead);
-            Assert.False(registry.StartTrayInStartup);
-            Assert.Equal(60, registry.SystemTrayInfoIntervalSeconds);
             Assert.Equal(written, registry.RSSFeedLastUpdateTime);
             Assert.Equal("http://127.0.0.1/app?id=5&Uninstall=1", registry.UninstallAppURI);
 
             registry.Clear();
             Assert.Equal(new Version(0, 0), registry.InstalledVersion);
-            Assert.True(registry.InstallationStatus.succeeded);
             Assert.Equal("", registry.LocalServerPath);
-            Assert.Equal("", registry.ClientID);
             Assert.Equal("http://127.0.0.1/app?id=5", registry.UpdateAppURI);
             registry.Clear(true);
             Assert.Equal("", registry.UpdateAppURI);

@@ -1,8 +1,9 @@
 using System;
 using System.IO;
+using RaltaNor;
 using Xunit;
 
-namespace RaltaNor.Tests
+namespace DalneNex.Tests.RaltaNor
 {
     [Collection("RaltaNor")]
     public class MagiUtilsTests

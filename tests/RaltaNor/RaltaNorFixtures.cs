@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Microsoft.Win32;
 using Xunit;
 
-namespace RaltaNor.Tests
+namespace DalneNex.Tests.RaltaNor
 {
     // The RaltaNor tests share the registry, the cultures and the telemetry client: they run alone.
     [CollectionDefinition("RaltaNor", DisableParallelization = true)]
@@ -26,7 +26,7 @@ namespace RaltaNor.Tests
     // An HTTP listener on 127.0.0.1 that answers every request with one text and keeps what it got.
     public sealed class LocalHttp : IDisposable
     {
-        private readonly HttpListener listener_ = new HttpListener();
+        private readonly HttpListener listener = new HttpListener();
 
         public string Url { get; }
         public BlockingCollection<Tuple<string, string>> Requests { get; } = new BlockingCollection<Tuple<string, string>>();
@@ -37,15 +37,15 @@ namespace RaltaNor.Tests
             probe.Start();
             Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
             probe.Stop();
-            listener_.Prefixes.Add(Url);
-            listener_.Start();
+            listener.Prefixes.Add(Url);
+            listener.Start();
             Task.Run(() =>
             {
                 try
                 {
                     while (true)
                     {
-                        HttpListenerContext context = listener_.GetContext();
+                        HttpListenerContext context = listener.GetContext();
                         using (var reader = new StreamReader(context.Request.InputStream))
                             Requests.Add(Tuple.Create(context.Request.ContentType, reader.ReadToEnd()));
                         using (var writer = new StreamWriter(context.Response.OutputStream))
@@ -61,7 +61,7 @@ namespace RaltaNor.Tests
 
         public void Dispose()
         {
-            listener_.Close();
+            listener.Close();
         }
     }
 }

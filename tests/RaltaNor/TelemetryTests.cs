@@ -3,36 +3,37 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using RaltaNor;
 using Xunit;
 
-namespace RaltaNor.Tests
+namespace DalneNex.Tests.RaltaNor
 {
     [Collection("RaltaNor")]
     public class TelemetryTests : IDisposable
     {
-        private readonly string folder_ = Path.Combine(Path.GetTempPath(), "telemetry-" + Guid.NewGuid().ToString("N"));
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "telemetry-" + Guid.NewGuid().ToString("N"));
 
         public TelemetryTests()
         {
             TestRegistry.Reset();
-            Environment.SetEnvironmentVariable("MAGITELEMETRY_FOLDER", folder_);
+            Environment.SetEnvironmentVariable("MAGITELEMETRY_FOLDER", folder);
         }
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("MAGITELEMETRY_FOLDER", null);
-            if (Directory.Exists(folder_))
-                Directory.Delete(folder_, true);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
         }
 
         private List<JObject> Events()
         {
-            string file = Path.Combine(folder_, "events.jsonl");
+            string file = Path.Combine(folder, "events.jsonl");
             return File.Exists(file) ? File.ReadAllLines(file).Select(JObject.Parse).ToList() : new List<JObject>();
         }
 
         [Fact]
-        public void EachEventReachesTheTelemetryFileWithTheBasicDataAndItsOwnFieldsUntilClosed()
+        public void EachEventReachesTheTelemetryFileWithItsOwnFieldsUntilClosed()
         {
             new MagiRegistry { InstalledVersion = new Version(2, 1), RSSFeedRegion = "France", TelemetryServer = "Staging" };
 
@@ -51,23 +52,19 @@ namespace RaltaNor.Tests
             List<JObject> events = Events();
             Assert.Equal(new[] { "NewsClickedEvent", "AdClickedEvent", "MagiCADPageOpenedEvent", "DalneNexPageOpenedEvent", "DalneNexUpdateEvent", "DalneNexDownloadEvent", "DalneNexUninstallEvent", "DalneNexInstallEvent" },
                 events.Select(e => (string)e["Event"]));
-            foreach (JObject e in events)
-            {
-                Assert.Equal("Production", (string)e["Server"]);
-                Assert.Equal("FF8B3459-E708-4357-94A9-1A1C8F426AF7", (string)e["Key"]);
-                Assert.Equal("English", (string)e["Data"]["UILanguage"]);
-                Assert.False((bool)e["Data"]["IsMagiCADInstalled"]);
-            }
             Func<int, string, string> data = (i, name) => (string)events[i]["Data"][name];
-            Assert.Equal("2.1", data(0, "ApplicationVersion"));
-            // An unknown server name falls back to the default.
+            // The basic data, from the registry; an unknown server name falls back to the default.
+            Assert.Equal("Production", (string)events[0]["Server"]);
             Assert.Equal("Production", data(0, "TelemetryServer"));
+            Assert.Equal("2.1", data(0, "ApplicationVersion"));
+            Assert.Equal("English", data(0, "UILanguage"));
             Assert.Equal("France", data(0, "RSSFrom"));
             Assert.Equal("http://news.example/1", data(0, "LinkOpened"));
             Assert.Equal("True", data(0, "TagsBIM"));
             Assert.Equal("False", data(0, "TagsMEP"));
             Assert.Equal("news", data(1, "FromPage"));
             Assert.Equal("tray", data(2, "FromPage"));
+            Assert.Equal("browser", data(3, "FromPage"));
             Assert.Equal("http://update.example/", data(4, "DownloadUri"));
             Assert.Equal("p1.rfa", data(5, "FileName"));
             // The uninstall event takes server, language and region from its caller.

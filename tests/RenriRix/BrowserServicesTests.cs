@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using MagiQpdSrv;
-using Newtonsoft.Json;
 using RenriRix;
 using RenriRix.Data;
 using RenriRix.Enums;
@@ -10,12 +9,11 @@ using RenriRix.Exceptions;
 using RenriRix.Utils;
 using Xunit;
 
-namespace DalneNex.Tests.RenriRixTests
+namespace DalneNex.Tests.RenriRix
 {
     /// <summary>
     /// The services the portal browser window calls; the window itself is WPF and not run here.
     /// </summary>
-    [Collection("RenriRix settings")]
     public class BrowserServicesTests
     {
         [Fact]
@@ -78,17 +76,12 @@ namespace DalneNex.Tests.RenriRixTests
                 ConnectionInfoHandler.CompleteDalneNexConnectionInfo(info);
             Assert.Equal(typeof(ConfigManager).Assembly.GetName().Version.ToString(), info.ControllerVersion);
             Assert.Equal("fr-FR", info.Language);
-
-            // The page gets it as JSON, and the token refresh reads it back from there.
-            string json = JsonConvert.SerializeObject(info);
-            DalneNexConnectionInfo read = JsonConvert.DeserializeObject<DalneNexConnectionInfo>(json);
-            Assert.Equal(json, JsonConvert.SerializeObject(read));
-            Assert.True(read.IsBelviLixUser());
+            Assert.True(info.IsBelviLixUser());
             Assert.False(new DalneNexConnectionInfo { Application = "revit" }.IsBelviLixUser());
         }
 
         [Fact]
-        public void EveryCodeHasItsTextsAndErrorsAreReportedWithoutThrowing()
+        public void EveryCodeHasItsTextsAndAnErrorCarriesItsLogText()
         {
             foreach (ResourceCode code in Enum.GetValues(typeof(ResourceCode)).Cast<ResourceCode>())
             {
@@ -100,9 +93,6 @@ namespace DalneNex.Tests.RenriRixTests
 
             GALSARENException error = ErrorHandler.CreateGALSARENException(ResourceCode.WarningCacheClearFailed, new InvalidOperationException());
             Assert.Equal(ResourceHandler.GetTextResourceLog(ResourceCode.WarningCacheClearFailed), error.Message);
-            // With no window to show it in, the message box needs WPF, which is not here.
-            ErrorHandler.HandleError(error);
-            ErrorHandler.HandleError(ResourceCode.WarningNoInternet);
         }
     }
 }

@@ -7,7 +7,7 @@ using RenriRix.Utils.QPD;
 using RenriRix.Utils.QPD.Data;
 using Xunit;
 
-namespace DalneNex.Tests.RenriRixTests
+namespace DalneNex.Tests.RenriRix
 {
     public class QbaseControllerTests
     {

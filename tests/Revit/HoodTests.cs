@@ -9,7 +9,7 @@ using MagiQpdSrv;
 using RenriRix.Data;
 using Xunit;
 
-namespace DalneNex.Tests.RevitTests
+namespace DalneNex.Tests.Revit
 {
     /// <summary>
     /// A hood of an extract part with two ports and a supply part with one.

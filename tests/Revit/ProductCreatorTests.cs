@@ -9,7 +9,7 @@ using Qbase;
 using RenriRix.Data;
 using Xunit;
 
-namespace DalneNex.Tests.RevitTests
+namespace DalneNex.Tests.Revit
 {
     [Collection("Revit")]
     public class ProductCreatorTests

@@ -12,7 +12,7 @@ using Progman.MagiCAD.API.V1;
 using RenriRix;
 using Xunit;
 
-namespace DalneNex.Tests.RevitTests
+namespace DalneNex.Tests.Revit
 {
     [Collection("Revit")]
     public class ProductSelectionTests

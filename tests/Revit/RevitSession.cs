@@ -18,7 +18,7 @@ using Qbase;
 using RenriRix.Data;
 using Xunit;
 
-namespace DalneNex.Tests.RevitTests
+namespace DalneNex.Tests.Revit
 {
     /// <summary>
     /// The 006 tests share static state (services, the granted API, the updater, the registry,

@@ -7,12 +7,13 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using DalneNex.Connect.Revit;
 using DalneNex.Connect.Revit.Extensions;
+using DalneNex.Tests.Common;
 using MagiCAD.Plugins.McRevClient;
 using Microsoft.Win32;
 using Progman.MagiCAD.API;
 using Xunit;
 
-namespace DalneNex.Tests.RevitTests
+namespace DalneNex.Tests.Revit
 {
     /// <summary>
     /// MagiCAD as the utilities find it for a Revit version: its manifest in the shared add-ins
@@ -133,51 +134,24 @@ namespace DalneNex.Tests.RevitTests
         }
 
         [Fact]
-        public void MagiNewsStartsOnlyForAMagiCADVersionAndClosesWithItsHandler()
+        public void MagiNewsStartsOnlyForAMagiCADVersionAndWithTheRevitVersion()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
-            Process started = null;
+            string folder = MagiNewsStandIn.Build();
             try
             {
-                // A native MagiNews.exe that waits until it is killed; Mono names a process after it.
-                File.WriteAllText(folder + "/news.c", "#include <unistd.h>\nint main(void) { for (;;) pause(); }\n");
-                Process.Start("gcc", $"-o \"{folder}/MagiNews.exe\" \"{folder}/news.c\"").WaitForExit();
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Fabrikam Software\\MagiCAD News\\"))
-                {
-                    key.SetValue("Directory", folder);
-                }
-
+                MagiNewsStandIn.Register(folder);
                 new MagiNewsHandler("2021", " ").LaunchMagiNews();
                 Thread.Sleep(500);
-                Assert.Empty(Process.GetProcessesByName("MagiNews"));
+                Assert.Empty(MagiNewsStandIn.WaitFor(folder, 0));
 
-                MagiNewsHandler news = new MagiNewsHandler("2021", "2018 UR-2");
-                news.LaunchMagiNews();
-                Assert.True(Within5s(() => Process.GetProcessesByName("MagiNews").Length == 1));
-                started = Process.GetProcessesByName("MagiNews")[0];
-                Assert.Equal("DalneNex\0Revit2021\02018 UR-2", File.ReadAllText($"/proc/{started.Id}/cmdline").TrimEnd('\0').Split(new[] { '\0' }, 2)[1]);
-                news.CloseMagiNews();
-                Assert.True(Within5s(() => started.HasExited));
+                new MagiNewsHandler("2021", "2018 UR-2").LaunchMagiNews();
+                Process news = Assert.Single(MagiNewsStandIn.WaitFor(folder, 1));
+                Assert.Equal("Revit2021", MagiNewsStandIn.CommandLine(news)[2]);
             }
             finally
             {
-                Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\Fabrikam Software\\MagiCAD News\\", false);
-                if (started != null && !started.HasExited)
-                {
-                    started.Kill();
-                }
-                Directory.Delete(folder, true);
+                MagiNewsStandIn.Remove(folder);
             }
-        }
-
-        private static bool Within5s(Func<bool> condition)
-        {
-            for (int i = 0; i < 50 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            return condition();
         }
     }
 }

@@ -1,10 +1,11 @@
 // Stand-in for Revit itself, the program that loads add-ins: a short example that does Revit's part
 // and no more. It reads an add-in's .addin manifest, loads the add-in and calls its OnStartup,
-// raises ApplicationInitialized, prints the ribbon that was built, runs the manifest's command (or a
-// ribbon button's) on a small document with a level and a floor plan, raises ApplicationClosing and
-// calls OnShutdown. With --magicad, MagiCAD (the MagiCAD stand-in's API side) is installed for the
-// run: its manifest MagiCAD.addin is written to the machine's add-ins folder and loaded first, and
-// removed at the end with the folders made for it.
+// raises ApplicationInitialized, prints the ribbon that was built, runs a ribbon button's command (or
+// the command class that --run names, from the manifest's application assembly) on a small document
+// with a level and a floor plan, raises ApplicationClosing and calls OnShutdown. With --magicad,
+// MagiCAD (the MagiCAD stand-in's API side) is installed for the run: its manifest MagiCAD.addin is
+// written to the machine's add-ins folder and loaded first, and removed at the end with the folders
+// made for it.
 //
 // Start: RevitHost.exe <add-in manifest> [--magicad] [--run <command class or button name>]
 using System;
@@ -28,8 +29,10 @@ namespace RevitHost
         private static readonly Application application = new Application(VersionNumber, LanguageType.English_USA);
         private static readonly UIControlledApplication controlled = new UIControlledApplication(application);
         private static readonly List<IExternalApplication> started = new List<IExternalApplication>();
-        // Each command as its name, assembly path and class: the manifest's, then the ribbon's.
+        // Each ribbon button's command as its name, assembly path and class.
         private static readonly List<string[]> commands = new List<string[]>();
+        // The assembly paths of the manifests' applications.
+        private static readonly List<string> assemblies = new List<string>();
 
         public static int Main(string[] args)
         {
@@ -71,7 +74,8 @@ namespace RevitHost
                 Console.WriteLine("MagiCAD API service: " + (service == null ? "none" : string.Join(", ", service.GetRegisteredServerIds()
                     .Select(id => service.GetServer(id).GetName() + (service.GetActiveServerIds().Contains(id) ? " (active)" : "")))));
 
-                string[] command = commands.FirstOrDefault(c => wanted == null || c[0] == wanted || c[2] == wanted);
+                string[] command = commands.FirstOrDefault(c => wanted == null || c[0] == wanted || c[2] == wanted)
+                    ?? assemblies.Where(a => wanted != null && Assembly.LoadFrom(a).GetType(wanted) != null).Select(a => new[] { wanted, a, wanted }).FirstOrDefault();
                 if (command == null)
                 {
                     Console.WriteLine("No command " + wanted);
@@ -97,7 +101,7 @@ namespace RevitHost
         }
 
         /// <summary>
-        /// Starts the manifest's applications and keeps its commands; an assembly path may be
+        /// Starts the manifest's applications and keeps their assemblies; an assembly path may be
         /// relative to the manifest's folder.
         /// </summary>
         private static void Load(string manifest)
@@ -107,11 +111,7 @@ namespace RevitHost
             {
                 string assembly = Path.Combine(Path.GetDirectoryName(manifest), (string)addIn.Element("Assembly"));
                 string className = (string)addIn.Element("FullClassName");
-                if ((string)addIn.Attribute("Type") == "Command")
-                {
-                    commands.Add(new[] { (string)addIn.Element("Text"), assembly, className });
-                    continue;
-                }
+                assemblies.Add(assembly);
                 try
                 {
                     IExternalApplication external = (IExternalApplication)Create(assembly, className);

@@ -61,14 +61,14 @@ namespace DalneNex.Tests.AddIns
         }
 
         /// <summary>
-        /// Revit loads the application and the command from the manifest beside the assembly; the
-        /// button runs the command and shows the help page of RenriRix's settings.
+        /// Revit loads the application from the manifest beside the assembly; the button runs the
+        /// command and shows the help page of RenriRix's settings.
         /// </summary>
         private static RevitButton CheckAddIn(ApplicationSettings settings, Type search, string name, string help)
         {
             string assembly = search.Assembly.Location;
-            Assert.Equal(new[] { search.Namespace + ".GALSARENApp", search.FullName },
-                XDocument.Load(Path.ChangeExtension(assembly, ".addin")).Root.Elements("AddIn").Select(a => (string)a.Element("FullClassName")));
+            Assert.Equal(search.Namespace + ".GALSARENApp",
+                (string)Assert.Single(XDocument.Load(Path.ChangeExtension(assembly, ".addin")).Root.Elements("AddIn")).Element("FullClassName"));
 
             RevitButton button = Assert.Single(settings.RevitSettings.Buttons);
             Assert.Matches(@"^\d+\.\d+\.\d+$", button.ConnSettings.PluginVersion);

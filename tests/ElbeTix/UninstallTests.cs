@@ -63,7 +63,7 @@ namespace DalneNex.Tests.ElbeTix
             RecordPlugin("Revit", revit, revitConfig);
             RecordPlugin("Autocad", acad, Path.Combine(acad, "PackageContents.xml"));
 
-            var start = new ProcessStartInfo("mono", "\"" + typeof(RestartManager).Assembly.Location + "\" Uninstall=1 ClientID=abc Browser=firefox") { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", "\"" + typeof(RestartManager).Assembly.Location + "\" Uninstall=1 ClientID=abc Browser=browser1") { UseShellExecute = false };
             start.EnvironmentVariables["HOME"] = Home;
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(scratch, "machine");
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -86,7 +86,7 @@ namespace DalneNex.Tests.ElbeTix
             JObject sent = JObject.Parse(File.ReadAllLines(Path.Combine(scratch, "events.jsonl")).Single());
             Assert.Equal("DalneNexUninstallEvent", (string)sent["Event"]);
             JToken data = sent["Data"];
-            Assert.Equal(new[] { "abc", "firefox", "2", "1", "True", "" },
+            Assert.Equal(new[] { "abc", "browser1", "2", "1", "True", "" },
                 new[] { data["ClientID"], data["Browser"], data["OldVersion"]["Major"], data["OldVersion"]["Minor"], data["UnInstallationSuccessful"], data["UnInstallationErrorMessage"] }.Select(v => (string)v));
         }
     }

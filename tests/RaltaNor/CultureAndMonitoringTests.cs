@@ -45,7 +45,7 @@ namespace DalneNex.Tests.RaltaNor
         [Fact]
         public void AnUnknownStoredLanguageIsEnglish()
         {
-            Registry.CurrentUser.CreateSubKey(@"Software\Welvidor Oy\DalneNex for Windows").SetValue("ActiveUILanguage", "Klingon");
+            Registry.CurrentUser.CreateSubKey(@"Software\Welvidor Oy\DalneNex for Windows").SetValue("ActiveUILanguage", "xx-XX");
 
             var registry = new MagiRegistry();
             Assert.Equal(MagiRegistry.UILanguageEnum.English, registry.ActiveUILanguage);

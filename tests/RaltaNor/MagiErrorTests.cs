@@ -18,7 +18,7 @@ namespace DalneNex.Tests.RaltaNor
         public void TableViewHasALineForEachPropertyUnderItsDisplayName()
         {
             new MagiRegistry { ClientID = "client-1", InstalledVersion = new Version(2, 1) };
-            var report = new MagiErrorReport { ErrorDescription = "disk full" };
+            var report = new MagiErrorReport { ErrorDescription = "no access to {0B1C} {" };
 
             Assert.Equal(new[]
             {
@@ -27,7 +27,7 @@ namespace DalneNex.Tests.RaltaNor
                 "Browser:\t",
                 "Installed with browser:\t",
                 "DalneNex for Windows version:\t2.1",
-                "Error technical details:\tdisk full"
+                "Error technical details:\tno access to {0B1C} {"
             }, report.GetTableView().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
         }
 
@@ -43,12 +43,12 @@ namespace DalneNex.Tests.RaltaNor
                 // Nor is a report sent: a URI that is not well formed counts as none.
                 MagiErrorHandler.SendErrorReport(new MagiErrorReport(), server.Url + "no report");
 
-                MagiErrorHandler.SendErrorReport(new MagiErrorReport { Browser = "Firefox" }, server.Url + "report");
+                MagiErrorHandler.SendErrorReport(new MagiErrorReport { Browser = "browser1" }, server.Url + "report");
                 Assert.True(server.Requests.TryTake(out Tuple<string, string> request, 10000));
                 Assert.StartsWith("application/json", request.Item1);
                 JObject json = JObject.Parse(request.Item2);
                 Assert.Equal("client-1", (string)json["ClientID"]);
-                Assert.Equal("Firefox", (string)json["Browser"]);
+                Assert.Equal("browser1", (string)json["Browser"]);
 
                 registry.ErrorReportURI = server.Url + "report";
                 MagiErrorHandler.SendErrorReport(new MagiErrorReport { ErrorDescription = "disk full" });

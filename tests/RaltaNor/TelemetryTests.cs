@@ -43,7 +43,7 @@ namespace DalneNex.Tests.RaltaNor
             MagiUtils.SendDalneNexPageOpenedEvent("browser");
             MagiUtils.SendUpdateDalneNexEvent(true, "http://update.example/");
             MagiUtils.SendDownloadEvent(true, null, false, "Maker", "P1", "F1", "Revit", "MEP", "2021", 1500, "p1.rfa", false);
-            MagiUtils.SendUninstallEvent(null, "Firefox", 700, new Version(2, 0), true, null, "Test", "English", "China");
+            MagiUtils.SendUninstallEvent(null, "browser1", 700, new Version(2, 0), true, null, "Test", "English", "China");
             MagiUtils.SendInstallEvent(false, "client-1", null, true, null, 900, new Version(2, 0), new Version(2, 1), null);
             var closed = new Telemetry();
             closed.Dispose();

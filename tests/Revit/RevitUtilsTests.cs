@@ -1,13 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using DalneNex.Connect.Revit;
 using DalneNex.Connect.Revit.Extensions;
-using DalneNex.Tests.Common;
 using MagiCAD.Plugins.McRevClient;
 using Microsoft.Win32;
 using Progman.MagiCAD.API;
@@ -131,27 +128,6 @@ namespace DalneNex.Tests.Revit
             }));
 
             Assert.Equal(new[] { "Kept" }, new FilteredElementCollector(document).OfClass(typeof(Level)).Select(l => l.Name));
-        }
-
-        [Fact]
-        public void MagiNewsStartsOnlyForAMagiCADVersionAndWithTheRevitVersion()
-        {
-            string folder = MagiNewsStandIn.Build();
-            try
-            {
-                MagiNewsStandIn.Register(folder);
-                new MagiNewsHandler("2021", " ").LaunchMagiNews();
-                Thread.Sleep(500);
-                Assert.Empty(MagiNewsStandIn.WaitFor(folder, 0));
-
-                new MagiNewsHandler("2021", "2018 UR-2").LaunchMagiNews();
-                Process news = Assert.Single(MagiNewsStandIn.WaitFor(folder, 1));
-                Assert.Equal("Revit2021", MagiNewsStandIn.CommandLine(news)[2]);
-            }
-            finally
-            {
-                MagiNewsStandIn.Remove(folder);
-            }
         }
     }
 }

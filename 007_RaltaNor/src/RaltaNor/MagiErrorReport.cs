@@ -35,7 +35,7 @@ namespace RaltaNor
             foreach (var property in this.GetType().GetProperties())
             {
                 if (property.CanRead)
-                    sb.Append(String.Format(String.Format("{0}:\t{1}{2}", GetPropertyDisplayName(property), property.GetValue(this, null)?.ToString() ?? "", Environment.NewLine)));
+                    sb.Append(String.Format("{0}:\t{1}{2}", GetPropertyDisplayName(property), property.GetValue(this, null)?.ToString() ?? "", Environment.NewLine));
             }
             return sb.ToString();
         }

@@ -7,11 +7,13 @@ using System.Linq;
 using System.Xml.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExternalService;
 using Autodesk.Revit.UI;
 using DalneNex.Connect.Common;
 using DalneNex.Connect.Revit;
 using MagiCAD.Plugins.McRevClient;
 using Progman.MagiCAD.API;
+using Progman.MagiCAD.API.V1;
 using Xunit;
 using Dalnebex = DalneNex.Connect.Revit.Dalnebex;
 using Welvidor = DalneNex.Connect.Revit.Welvidor;
@@ -46,6 +48,9 @@ namespace DalneNex.Tests.AddIns
         {
             UIControlledApplication controlled = new UIControlledApplication(application);
             new MagiCADApplication().OnStartup(controlled);
+            ApiInfo info = ((ApiAccessService)ExternalServiceRegistry.GetService(ApiAccessService.ApiServiceId)).Access.Info;
+            info.MagiCADVersion = "181";
+            info.UiLanguage = "fi-FI";
             Welvidor.AppSettings settings = new Welvidor.AppSettings(controlled);
             controlled.ControlledApplication.RaiseApplicationInitialized();
 
@@ -57,7 +62,7 @@ namespace DalneNex.Tests.AddIns
 
             Assert.True(Initialize(settings, typeof(Welvidor.Search)));
             ConnectionSettings connection = button.ConnSettings;
-            Assert.Equal(("magicad", "MRV171", "en-GB"), (connection.Application, connection.AppVersion, connection.Language));
+            Assert.Equal(("magicad", "MRV181", "fi-FI"), (connection.Application, connection.AppVersion, connection.Language));
         }
 
         /// <summary>

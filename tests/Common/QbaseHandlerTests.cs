@@ -80,8 +80,8 @@ namespace DalneNex.Tests.Common
             // The stand-in has no API that gives a record its attachment: the two attachments are
             // written into its JSON, as base64 "Attachment" values of the records A1 and A2.
             JObject content = JObject.Parse(Encoding.UTF8.GetString(qpd.ToArray()));
-            content["Records"][3]["Attachment"] = new byte[] { 1, 2, 3 };
-            content["Records"][4]["Attachment"] = new byte[] { 4, 5 };
+            content["Records"].Single(r => (string)r["Id"] == "A1")["Attachment"] = new byte[] { 1, 2, 3 };
+            content["Records"].Single(r => (string)r["Id"] == "A2")["Attachment"] = new byte[] { 4, 5 };
             qpd = new MemoryStream(Encoding.UTF8.GetBytes(content.ToString()));
 
             foreach (var expected in new[] { new { Product = "P1", Bytes = new byte[] { 1, 2, 3 } }, new { Product = "P2", Bytes = new byte[] { 4, 5 } } })

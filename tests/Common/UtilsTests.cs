@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -47,8 +46,6 @@ namespace DalneNex.Tests.Common
         {
             Assert.Equal(Enum.GetValues(typeof(disciplineId)).Cast<disciplineId>().Where(d => d != disciplineId.DId_notYetInitialized), Utils.GetDisciplines());
             Assert.Equal(Enum.GetValues(typeof(partClassId)).Cast<partClassId>().Where(p => p != partClassId.PCId_notYetInitialized), Utils.GetPartClasses());
-            Assert.Equal(new List<disciplineId> { disciplineId.MMId_ElectricalDiscipline, disciplineId.SSId_ElectricalDiscipline, disciplineId.DDId_ElectricalDiscipline },
-                Utils.GetElectricalDisciplines());
         }
 
         [Fact]

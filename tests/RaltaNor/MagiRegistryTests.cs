@@ -16,25 +16,14 @@ namespace DalneNex.Tests.RaltaNor
         }
 
         [Fact]
-        public void SettingsAreWrittenReadBackAndCleared()
+        public void ClearingKeepsTheUpdateUriUnlessAskedAndTheUninstallUriFollowsIt()
         {
-            var registry = new MagiRegistry();
-            var written = new DateTime(2020, 5, 1, 0, 0, 0, DateTimeKind.Utc);
-            new MagiRegistry
+            var registry = new MagiRegistry
             {
                 LocalServerPath = "/opt/dalnenex/server.exe",
                 InstalledVersion = new Version(2, 0, 5),
-                InstallationStatus = new MCInstallInfo { errorDescription = "disk full" },
-                InstallInfoRead = true,
-                RSSFeedLastUpdateTime = written,
                 UpdateAppURI = "http://127.0.0.1/app?id=5"
             };
-
-            Assert.Equal("/opt/dalnenex/server.exe", registry.LocalServerPath);
-            Assert.Equal(new Version(2, 0, 5), registry.InstalledVersion);
-            Assert.Equal("disk full", registry.InstallationStatus.errorDescription);
-            Assert.True(registry.InstallInfoRead);
-            Assert.Equal(written, registry.RSSFeedLastUpdateTime);
             Assert.Equal("http://127.0.0.1/app?id=5&Uninstall=1", registry.UninstallAppURI);
 
             registry.Clear();

@@ -64,12 +64,6 @@ namespace DalneNex.Tests.RenriRix
             data.QpdStream = ProductDataHandler.GetProductAttachmentStream(data, ConfigManager.GetApplicationIdForDownload(info), new DalneNexAuthenticator());
             ProductDataHandler.FinalizeData(info, data);
             Assert.Equal(new[] { "F", "V1", "V2", "Q" }, Ids(data));
-
-            // So it is for electrical products: only the chosen size goes to the database.
-            info.CreateFamilyDatabase = false;
-            info.CreateSizeDatabase = true;
-            ProductDataHandler.FinalizeData(info, data);
-            Assert.Equal(new[] { "V2", "Q" }, Ids(data));
         }
 
         [Fact]

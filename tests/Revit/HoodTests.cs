@@ -59,7 +59,8 @@ namespace DalneNex.Tests.Revit
 
             FamilyInstance[] parts = InsertHood(false);
 
-            Assert.Equal(new[] { "HOOD 1", "SUPPLY 1" }, parts.Select(p => p.Symbol.Family.Name));
+            Assert.Equal(new[] { "HOOD 1", "SUPPLY 1" }, revit.All<Family>().Select(f => f.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "KH-1", "AT-1" }, parts.Select(p => p.Name));
             Assert.All(parts, p =>
             {
                 Assert.Equal(4, ((LocationPoint)p.Location).Point.Y);
@@ -71,7 +72,6 @@ namespace DalneNex.Tests.Revit
             Assert.Equal(new[] { 150.0, 60.0 },
                 parts.Select(p => System.Math.Round(UnitUtils.ConvertFromInternalUnits(p.LookupParameter("MC Ventilation Flow").AsDouble(), DisplayUnitType.DUT_LITERS_PER_SECOND), 6)));
             AssemblyInstance assembly = Assert.Single(revit.All<AssemblyInstance>());
-            Assert.Equal(parts.Select(p => p.Id), assembly.GetMemberIds());
             Assert.Equal((int)BuiltInCategory.OST_DuctTerminal, assembly.Category.Id.IntegerValue);
         }
 

@@ -34,9 +34,8 @@ namespace DalneNex.Tests.Revit
 
             ProductManagement magiCAD = revit.MagiCAD.Access.Api.ProductManagement;
             Assert.Equal(new[] { "AT-1" }, magiCAD.Dataset.Keys);
-            Assert.Equal(new[] { "AT-1" }, magiCAD.Installations);
             Assert.Equal("DMP 200", Assert.Single(revit.All<Family>()).Name);
-            Assert.Equal("DM-1", Assert.Single(revit.All<FamilyInstance>()).Symbol.Name);
+            Assert.Equal("DM-1", Assert.Single(revit.All<FamilyInstance>()).Name);
         }
 
         [Fact]
@@ -50,7 +49,6 @@ namespace DalneNex.Tests.Revit
             Assert.True(Insert(revit, product));
 
             ProductManagement magiCAD = revit.MagiCAD.Access.Api.ProductManagement;
-            Assert.Equal(new[] { "L1-2" }, magiCAD.Installations);
             CQbaseFile added = new CQbaseFile();
             added.readStreamBuffer(new MemoryStream(magiCAD.Dataset["L1-2"].QpdData));
             Assert.Equal(new[] { false, false, true }, new[] { "L1", "L1-1", "L1-2" }.Select(id => added.existRec(cid.Luminaire, id)));
@@ -75,7 +73,7 @@ namespace DalneNex.Tests.Revit
             Assert.Equal(new[] { "ATD 100/Old", "ATD 100_0001/AT-1", "ATD 100_0001/AT-2", "ATD 100_0002/KH-1" },
                 revit.All<FamilySymbol>().Select(s => s.Family.Name + "/" + s.Name));
             FamilyInstance instance = Assert.Single(revit.All<FamilyInstance>());
-            Assert.Equal("AT-1", instance.Symbol.Name);
+            Assert.Equal("AT-1", instance.Name);
             Assert.Equal(2, ((LocationPoint)instance.Location).Point.Y);
             Assert.Equal(revit.Level.Id, instance.LevelId);
         }

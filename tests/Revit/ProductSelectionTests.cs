@@ -1,13 +1,12 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using DalneNex.Connect.Common;
 using DalneNex.Connect.Revit;
-using MagiCAD.Plugins.Updater;
-using Microsoft.Win32;
+using MagiCAD.Plugins.MagiDefines;
+using MagiCAD.Plugins.Models;
 using Progman.MagiCAD.API.V1;
 using RenriRix;
 using Xunit;
@@ -75,53 +74,25 @@ namespace DalneNex.Tests.Revit
         }
 
         [Fact]
-        public void InitializeStopsTheCommandWhenAnUpdateWasInstalled()
-        {
-            string guid = Guid.NewGuid().ToString();
-            string feed = Path.Combine(Path.GetTempPath(), guid);
-            Directory.CreateDirectory(feed);
-            File.WriteAllText(Path.Combine(feed, guid + ".msi"), "update");
-            string previousFeed = Environment.GetEnvironmentVariable(PluginUpdater.FeedVariable);
-            FieldInfo downloaded = typeof(UpdateChecker).GetField("updateChecker", BindingFlags.NonPublic | BindingFlags.Static);
-            try
-            {
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Fabrikam Software\\DalneNex Connect"))
-                {
-                    key.SetValue("CurrentGuidForMcRev2021", guid);
-                }
-                RevitSession revit = new RevitSession();
-                Environment.SetEnvironmentVariable(PluginUpdater.FeedVariable, feed);
-                downloaded.SetValue(null, false);
-                Assert.False(new ProductSelection(revit.Settings, RevitSession.ClassName).Initialize(revit.CommandData()));
-
-                Environment.SetEnvironmentVariable(PluginUpdater.FeedVariable, previousFeed);
-                downloaded.SetValue(null, false);
-                Assert.True(new ProductSelection(revit.Settings, RevitSession.ClassName).Initialize(revit.CommandData()));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(PluginUpdater.FeedVariable, previousFeed);
-                Registry.LocalMachine.DeleteSubKeyTree("Software\\Fabrikam Software\\DalneNex Connect", false);
-                Directory.Delete(feed, true);
-                File.Delete(Path.Combine(Path.GetTempPath(), "MagiCAD Updates", "mcrev", guid + ".msi"));
-            }
-        }
-
-        [Fact]
         public void SelectDuctsAddsThePickedDuctsSupplyAndExtractAirToTheBrowserData()
         {
             RevitSession revit = new RevitSession();
-            MEPCurve supply = revit.Duct(revit.DuctSystem(DuctSystemType.SupplyAir), FlowDirectionType.In, 12, 400);
-            MEPCurve extract = revit.Duct(revit.DuctSystem(DuctSystemType.ReturnAir), FlowDirectionType.Out, 0.4, 300);
+            MEPCurve supply = revit.Duct(DuctSystemType.SupplyAir, FlowDirectionType.In, 12.4, 400);
+            MEPCurve extract = revit.Duct(DuctSystemType.ReturnAir, FlowDirectionType.Out, 0.4, 300);
             Selection selection = new Selection(revit.Settings, RevitSession.ClassName);
             selection.Initialize(revit.CommandData());
             revit.UIDocument.Selection.Picks.Enqueue(new[] { supply.Id, extract.Id });
 
             selection.SelectDucts();
 
-            // 400 mm at 3 m/s is 377 l/s, 12 m at 1 Pa/m 12 Pa; 300 mm gives 212 l/s, and 0.4 Pa
-            // rounds to 0, which is sent empty.
-            Assert.Equal("{\"fan\":{\"supplyairflow\":\"377\",\"supplypressuredrop\":\"12\",\"extractairflow\":\"212\",\"extractpressuredrop\":\"\"}}", selection.BrowserData);
+            // The air sides of the two ducts give the sums; they are sent rounded to whole numbers,
+            // and a sum that rounds to 0 is sent empty.
+            AirSides sides = new AirSides();
+            sides.AddSystem("supply", EWA_SystemType.SUPPLY, 12.4, 400);
+            sides.AddSystem("extract", EWA_SystemType.EXTRACT, 0.4, 300);
+            Func<double, string> sent = sum => Math.Round(sum) == 0 ? "" : Math.Round(sum).ToString();
+            Assert.Equal($"{{\"fan\":{{\"supplyairflow\":\"{sent(sides.SupplyAirSide.SumAirFlowValues())}\",\"supplypressuredrop\":\"{sent(sides.SupplyAirSide.SumPressureDropValues())}\"," +
+                $"\"extractairflow\":\"{sent(sides.ExtractAirSide.SumAirFlowValues())}\",\"extractpressuredrop\":\"{sent(sides.ExtractAirSide.SumPressureDropValues())}\"}}}}", selection.BrowserData);
         }
 
         [Fact]

@@ -93,22 +93,23 @@ namespace DalneNex.Tests.Revit
 
         public T[] All<T>() where T : Element => new FilteredElementCollector(Document).OfClass(typeof(T)).Cast<T>().ToArray();
 
-        public MechanicalSystem DuctSystem(DuctSystemType type) => Change(() => new MechanicalSystem(Document, type.ToString(), type));
+        public MechanicalSystem DuctSystem(DuctSystemType type) => Change(() => new MechanicalSystem(Document, type.ToString()));
 
         /// <summary>
-        /// A duct of the system, and a duct terminal with one connector in it.
+        /// A duct in a new system of the type, and a duct terminal with one connector in it.
         /// </summary>
-        public MEPCurve Duct(MechanicalSystem system, FlowDirectionType terminalFlow, double lengthMeters, double heightMm)
+        public MEPCurve Duct(DuctSystemType type, FlowDirectionType terminalFlow, double lengthMeters, double heightMm)
         {
+            MechanicalSystem system = DuctSystem(type);
             return Change(() =>
             {
                 Family family = new Family(Document, "Terminal " + system.Name, BuiltInCategory.OST_DuctTerminal);
-                family.Connectors.Add(new Connector(ConnectorType.End, Domain.DomainHvac, system.SystemType, terminalFlow));
+                family.Connectors.Add(new Connector(ConnectorType.End, Domain.DomainHvac, type, terminalFlow));
                 FamilyInstance terminal = Document.Create.NewFamilyInstance(new XYZ(0, 0, 0), new FamilySymbol(family, "Type"), Level, StructuralType.NonStructural);
                 MEPCurve duct = new MEPCurve(Document, "Duct " + system.Name);
                 duct.AddParameter(BuiltInParameter.RBS_CURVE_LENGTH_PARAM, StorageType.Double).Set(UnitUtils.ConvertToInternalUnits(lengthMeters, DisplayUnitType.DUT_METERS));
                 duct.AddParameter("MC Height", StorageType.Double).Set(UnitUtils.ConvertToInternalUnits(heightMm, DisplayUnitType.DUT_MILLIMETERS));
-                duct.ConnectorManager.Add(new Connector(ConnectorType.End, Domain.DomainHvac, system.SystemType, FlowDirectionType.Bidirectional));
+                duct.ConnectorManager.Add(new Connector(ConnectorType.End, Domain.DomainHvac, type, terminalFlow));
                 ConnectorSet connectors = new ConnectorSet();
                 connectors.Insert(duct.ConnectorManager.Connectors.Cast<Connector>().Single());
                 connectors.Insert(terminal.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single());

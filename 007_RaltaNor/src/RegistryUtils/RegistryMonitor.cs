@@ -10,8 +10,8 @@ namespace RegistryUtils
     /// <summary>
     /// Watches one registry key and raises RegChanged, on its own background thread, when the key
     /// changes. The key is read again at a short interval and compared with what was read before:
-    /// its values when the filter holds Value, the names of its subkeys when it holds Key.
-    /// Attribute and Security changes are not seen. Creating or deleting the key counts as a change.
+    /// its values when the filter holds Value. Subkey, Attribute and Security changes are not seen.
+    /// Creating or deleting the key counts as a change.
     /// </summary>
     public class RegistryMonitor
     {
@@ -91,13 +91,6 @@ namespace RegistryUtils
                             ? string.Join(",", array.Cast<object>())
                             : Convert.ToString(value, CultureInfo.InvariantCulture);
                         state.Append(name).Append('=').Append(key.GetValueKind(name)).Append(':').Append(text).Append('\n');
-                    }
-                }
-                if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Key) != 0)
-                {
-                    foreach (string name in key.GetSubKeyNames())
-                    {
-                        state.Append(name).Append('\\').Append('\n');
                     }
                 }
                 return state.ToString();

@@ -1,6 +1,7 @@
 // Stand-in for MagiCAD for Revit's access API (Progman.MagiCAD.API.V1): what a server that was
 // granted access reads (MagiCAD's version, language, market area and presentation units, given as
 // MagiQpdSrv unit ids) and does (adds products to MagiCAD's dataset and starts their installation).
+// The dataset is the state that a host or test looks at.
 using System.Collections.Generic;
 using System.IO;
 using MagiQpdSrv;
@@ -74,14 +75,12 @@ namespace Progman.MagiCAD.API.V1
 
     /// <summary>
     /// MagiCAD's dataset of products, each kept under its product id with its part class, device
-    /// type and QPD data; installing a product records it in Installations. A product is unknown
-    /// when its QPD stream holds no record of it in the class of its part class.
+    /// type and QPD data. A product is unknown when its QPD stream holds no record of it in the
+    /// class of its part class, and can be installed once it is in the dataset under its part class.
     /// </summary>
     public class ProductManagement
     {
         public Dictionary<string, DatasetProduct> Dataset { get; } = new Dictionary<string, DatasetProduct>();
-
-        public List<string> Installations { get; } = new List<string>();
 
         public ApiStatusCode AddProductToDataset(MemoryStream qpdStream, int partClass, string deviceType, ref string productId)
         {
@@ -103,8 +102,6 @@ namespace Progman.MagiCAD.API.V1
             {
                 return ApiStatusCode.ProtocollProductUnknown;
             }
-
-            Installations.Add(productId);
             return ApiStatusCode.Ok;
         }
     }

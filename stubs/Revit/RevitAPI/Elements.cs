@@ -265,7 +265,6 @@ namespace Autodesk.Revit.DB
     {
         internal FamilyInstance(FamilySymbol symbol, XYZ point, Level level) : base(symbol.Document, symbol.Name)
         {
-            Symbol = symbol;
             Category = symbol.Category;
             Location = point != null ? new LocationPoint(point) : null;
             LevelId = level?.Id ?? ElementId.InvalidElementId;
@@ -281,30 +280,24 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public FamilySymbol Symbol { get; }
-
         public MEPModel MEPModel { get; }
     }
 
     public class AssemblyInstance : Element
     {
-        private readonly List<ElementId> memberIds;
-
-        private AssemblyInstance(Document document, ICollection<ElementId> memberIds, ElementId namingCategoryId)
+        private AssemblyInstance(Document document, ElementId namingCategoryId)
             : base(document, ((BuiltInCategory)namingCategoryId.IntegerValue).ToString())
         {
-            this.memberIds = memberIds.ToList();
             Category = new Category((BuiltInCategory)namingCategoryId.IntegerValue);
         }
 
         /// <summary>
-        /// Groups the members; the assembly takes its name and category from the naming category.
+        /// Groups the members; the assembly takes its name and category from the naming category
+        /// and keeps no list of them.
         /// </summary>
         public static AssemblyInstance Create(Document document, ICollection<ElementId> memberIds, ElementId namingCategoryId)
         {
-            return new AssemblyInstance(document, memberIds, namingCategoryId);
+            return new AssemblyInstance(document, namingCategoryId);
         }
-
-        public ICollection<ElementId> GetMemberIds() => memberIds.ToList();
     }
 }

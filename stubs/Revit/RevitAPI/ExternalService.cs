@@ -102,7 +102,7 @@ namespace Autodesk.Revit.DB.ExternalService
 
         /// <summary>
         /// Called by the add-in that provides the service. A later service with the same id takes
-        /// its place (the stand-in host is started anew within one process, e.g. by tests).
+        /// its place.
         /// </summary>
         public static void RegisterService(ExternalService service)
         {

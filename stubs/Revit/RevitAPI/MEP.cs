@@ -21,7 +21,6 @@ namespace Autodesk.Revit.DB
 
     public enum FlowDirectionType
     {
-        Bidirectional,
         In,
         Out
     }

@@ -9,11 +9,8 @@ namespace Autodesk.Revit.DB.Mechanical
 
     public class MechanicalSystem : MEPSystem
     {
-        public MechanicalSystem(Document document, string name, DuctSystemType systemType) : base(document, name)
+        public MechanicalSystem(Document document, string name) : base(document, name)
         {
-            SystemType = systemType;
         }
-
-        public DuctSystemType SystemType { get; }
     }
 }

@@ -67,10 +67,9 @@ namespace MagiCAD.Plugins.McRevClient
     }
 
     /// <summary>
-    /// Static, so every McAccessServer shares one id; setting Id on a new instance changes
-    /// GetServerId for all of them.
+    /// Each McAccessServer keeps its own id, so servers of clients with other ids stay apart.
     /// </summary>
-    private static Guid serverGuid;
+    private Guid serverGuid;
 
   }
 

@@ -87,6 +87,7 @@ namespace DalneNex.Connect.Common
             Array structArray = qbaseFile.getStructArray(1647, type);
             if (structArray != null)
                 list = structArray.Cast<CConnectionPortSizes>().ToList();
+            qbaseFile.closeDatabase();
             return list;
         }
 

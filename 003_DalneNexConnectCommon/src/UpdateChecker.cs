@@ -57,6 +57,7 @@ namespace DalneNex.Connect.Common
             if (key != null)
             {
                 string pluginGuid = (string)key.GetValue(registryValue);
+                key.Close();
                 if (pluginGuid == null)
                     pluginGuid = string.Empty;
                 return pluginGuid;

@@ -33,8 +33,7 @@ namespace DalneNex.Connect.Common
         }
 
         /// <summary>
-        /// Errors are swallowed. The path is assigned before writing, so a returned path may name a
-        /// file that was never written.
+        /// Errors are swallowed: the path is then an empty string.
         /// </summary>
         public static string SaveDatabaseFile(IProductData data)
         {
@@ -51,7 +50,10 @@ namespace DalneNex.Connect.Common
                 data.QpdStream.Read(bytes, 0, length);
                 File.WriteAllBytes(file, bytes);
             }
-            catch {}
+            catch
+            {
+                file = string.Empty;
+            }
             return file;
         }
 

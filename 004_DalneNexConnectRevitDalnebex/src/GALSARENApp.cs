@@ -41,9 +41,9 @@ namespace DalneNex.Connect.Revit.Dalnebex
             }
             catch (Exception ex)
             {
-                // AllSettings is read here, so this dialog depends on the settings having been
-                // created before the failure.
-                TaskDialog.Show(GALSARENApp.AllSettings.AppName, ex.Message, TaskDialogCommonButtons.Close, TaskDialogResult.Close);
+                // The settings may not exist yet when the failure came before them; the dialog then
+                // takes the add-in's plain name.
+                TaskDialog.Show(GALSARENApp.AllSettings?.AppName ?? "Dalnebex DalneNex Connect", ex.Message, TaskDialogCommonButtons.Close, TaskDialogResult.Close);
                 return Result.Failed;
             }
             return Result.Succeeded;

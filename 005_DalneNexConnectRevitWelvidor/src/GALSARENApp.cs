@@ -73,7 +73,7 @@ namespace DalneNex.Connect.Revit.Welvidor
             }
             catch (Exception Ex)
             {
-                TaskDialog.Show(AllSettings.AppName, Ex.Message, TaskDialogCommonButtons.Close, TaskDialogResult.Close);
+                TaskDialog.Show(AllSettings?.AppName ?? "DalneNex Connect", Ex.Message, TaskDialogCommonButtons.Close, TaskDialogResult.Close);
 
                 // Error layer of external application
                 return Result.Failed;
@@ -106,7 +106,7 @@ namespace DalneNex.Connect.Revit.Welvidor
         private void Application_ApplicationClosing(object sender, ApplicationClosingEventArgs e)
         {
             // Close MagiNews when Revit application closes
-            maginews.CloseMagiNews();
+            maginews?.CloseMagiNews();
         }
     }
 }

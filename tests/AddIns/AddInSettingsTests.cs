@@ -65,6 +65,13 @@ namespace DalneNex.Tests.AddIns
             Assert.Equal(("magicad", "MRV181", "fi-FI"), (connection.Application, connection.AppVersion, connection.Language));
         }
 
+        [Fact]
+        public void AStartThatFailsBeforeTheSettingsExistShowsItsErrorAndFails()
+        {
+            Assert.Equal(Result.Failed, new Dalnebex.GALSARENApp().OnStartup(null));
+            Assert.Equal(Result.Failed, new Welvidor.GALSARENApp().OnStartup(null));
+        }
+
         /// <summary>
         /// Revit loads the application from the manifest beside the assembly; the button runs the
         /// command and shows the help page of RenriRix's settings.

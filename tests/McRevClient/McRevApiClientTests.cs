@@ -54,6 +54,18 @@ namespace DalneNex.Tests.McRevClient
         }
 
         [Fact]
+        public void TwoClientsWithOtherIdsEachRegisterTheirOwnServer()
+        {
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            new McRevApiClient(first.ToString()).Initalize(application);
+            new McRevApiClient(second.ToString()).Initalize(application);
+            application.ControlledApplication.RaiseApplicationInitialized();
+
+            Assert.Equal(first, service.GetServer(first).GetServerId());
+            Assert.Equal(second, service.GetServer(second).GetServerId());
+        }
+
+        [Fact]
         public void NothingIsRegisteredWhenTheServiceIsNotAMultiServerService()
         {
             ExternalService plainService = new ExternalService(ApiAccessService.ApiServiceId);

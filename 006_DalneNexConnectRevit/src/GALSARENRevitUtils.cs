@@ -28,13 +28,16 @@ namespace DalneNex.Connect.Revit
                 if (galsarenRegKey == null)
                     galsarenRegKey = Registry.CurrentUser.CreateSubKey(regPath);
 
-                if (galsarenRegKey != null && magiRevClient != null)
+                using (galsarenRegKey)
                 {
-                    IApiAccess magiApi = magiRevClient as IApiAccess;
-                    if (magiApi != null)
+                    if (galsarenRegKey != null && magiRevClient != null)
                     {
-                        string language = magiApi.Info.UiLanguage;
-                        galsarenRegKey.SetValue(String.Format("{0}_{1}_{2}", "MCREV", versionNumber, "lang"), language.ToString());
+                        IApiAccess magiApi = magiRevClient as IApiAccess;
+                        if (magiApi != null)
+                        {
+                            string language = magiApi.Info.UiLanguage;
+                            galsarenRegKey.SetValue(String.Format("{0}_{1}_{2}", "MCREV", versionNumber, "lang"), language.ToString());
+                        }
                     }
                 }
             }
@@ -117,34 +120,36 @@ namespace DalneNex.Connect.Revit
             {
                 if (IsMagiCADLoaded(versionNumber))
                 {
-                    RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber);
-                    if (mcadVerKey != null)
+                    using (RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber))
                     {
-                        object interfaceLang = mcadVerKey.GetValue("InterfaceLng");
-                        if (interfaceLang != null)
+                        if (mcadVerKey != null)
                         {
-                            switch (System.Convert.ToInt32(interfaceLang))
+                            object interfaceLang = mcadVerKey.GetValue("InterfaceLng");
+                            if (interfaceLang != null)
                             {
-                                case 1514:
-                                    break;
-                                case 1512:
-                                    uiLanguage = "en";
-                                    break;
-                                case 1513:
-                                    uiLanguage = "de";
-                                    break;
-                                case 1515:
-                                    uiLanguage = "fr";
-                                    break;
-                                case 1528:
-                                    uiLanguage = "ru";
-                                    break;
-                                case 1539:
-                                    uiLanguage = "zh-CN";
-                                    break;
-                                default:
-                                    break;
+                                switch (System.Convert.ToInt32(interfaceLang))
+                                {
+                                    case 1514:
+                                        break;
+                                    case 1512:
+                                        uiLanguage = "en";
+                                        break;
+                                    case 1513:
+                                        uiLanguage = "de";
+                                        break;
+                                    case 1515:
+                                        uiLanguage = "fr";
+                                        break;
+                                    case 1528:
+                                        uiLanguage = "ru";
+                                        break;
+                                    case 1539:
+                                        uiLanguage = "zh-CN";
+                                        break;
+                                    default:
+                                        break;
 
+                                }
                             }
                         }
                     }
@@ -202,18 +207,19 @@ namespace DalneNex.Connect.Revit
             {
                 if (!IsMagiCADLoaded(versionNumber))
                 {
-                    RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber);
-
-                    if (mcadVerKey != null)
+                    using (RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber))
                     {
-                        object version = mcadVerKey.GetValue("CurrentVersion");
-                        if (version != null)
+                        if (mcadVerKey != null)
                         {
-                            int mcad_year = 0;
-                            Int32.TryParse(version.ToString().Substring(0, 4), out mcad_year);
-                            if (mcad_year >= 2017 && version.ToString().ToUpper().Contains("UR"))
+                            object version = mcadVerKey.GetValue("CurrentVersion");
+                            if (version != null)
                             {
-                                magicadVersion = version.ToString();
+                                int mcad_year = 0;
+                                Int32.TryParse(version.ToString().Substring(0, 4), out mcad_year);
+                                if (mcad_year >= 2017 && version.ToString().ToUpper().Contains("UR"))
+                                {
+                                    magicadVersion = version.ToString();
+                                }
                             }
                         }
                     }

@@ -52,36 +52,39 @@ namespace DalneNex.Connect.Revit
                         }
                     }
 
-                    if (mcadVerKey != null)
+                    using (mcadVerKey)
                     {
-                        object magicadVersion = mcadVerKey.GetValue("CurrentVersion");
-                        object userPreferences = mcadVerKey.GetValue("userPreferences");
-
-                        if (magicadVersion != null)
+                        if (mcadVerKey != null)
                         {
-                            int pl_version = 0;
-                            Int32.TryParse(platformVersion, out pl_version);
+                            object magicadVersion = mcadVerKey.GetValue("CurrentVersion");
+                            object userPreferences = mcadVerKey.GetValue("userPreferences");
 
-                            if (pl_version > 2016)
+                            if (magicadVersion != null)
                             {
-                                string mcad_version = Convert.ToString(magicadVersion);
-                                int mcad_year = 0;
-                                Int32.TryParse(mcad_version.Substring(0, 4), out mcad_year);
-                                if (mcad_year >= 2017 && mcad_version.ToUpper().Contains("UR"))
+                                int pl_version = 0;
+                                Int32.TryParse(platformVersion, out pl_version);
+
+                                if (pl_version > 2016)
                                 {
-                                    if (userPreferences != null)
+                                    string mcad_version = Convert.ToString(magicadVersion);
+                                    int mcad_year = 0;
+                                    Int32.TryParse(mcad_version.Substring(0, 4), out mcad_year);
+                                    if (mcad_year >= 2017 && mcad_version.ToUpper().Contains("UR"))
                                     {
-                                        int userPreferencesValue = Convert.ToInt32(userPreferences);
-                                        if (userPreferencesValue > 0)
+                                        if (userPreferences != null)
                                         {
-                                            showTab = IsBitSet(userPreferencesValue, 8);
+                                            int userPreferencesValue = Convert.ToInt32(userPreferences);
+                                            if (userPreferencesValue > 0)
+                                            {
+                                                showTab = IsBitSet(userPreferencesValue, 8);
+                                            }
                                         }
+
                                     }
-
                                 }
+
+
                             }
-
-
                         }
                     }
                 }

@@ -124,6 +124,7 @@ namespace DalneNex.Connect.Revit
             }
             catch (Exception e)
             {
+              importedObject = null;
               Utils.ShowErrorMessage(settings.AppName, "The imported hood file could not be read: " + e.Message);
             }
 

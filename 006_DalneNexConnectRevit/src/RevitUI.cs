@@ -55,6 +55,7 @@ namespace DalneNex.Connect.Revit
 
                 if (splitButton == null)
                 {
+                    if (btn.MenuSeparator) continue;
                     PushButton pushButton = panel.AddItem(pushButtonData) as PushButton;
                     pushButton.ToolTip = btn.ToolTip;
                     pushButton.LongDescription = btn.LongDescription;

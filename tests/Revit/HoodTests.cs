@@ -89,8 +89,8 @@ namespace DalneNex.Tests.Revit
                 Assert.Equal(3.28084, ((LocationPoint)p.Location).Point.X, 5);
                 Assert.Equal(upper.Id, p.LevelId);
             });
-            // The imported position holds the height already, so only the supply part is offset.
-            Assert.Equal(new[] { 0.0, 2100 }, parts.Select(p => System.Math.Round(OffsetMm(p), 6)));
+            // The imported position holds the height already, so neither part is offset.
+            Assert.Equal(new[] { 0.0, 0.0 }, parts.Select(p => System.Math.Round(OffsetMm(p), 6)));
             Assert.Single(revit.All<AssemblyInstance>());
         }
 

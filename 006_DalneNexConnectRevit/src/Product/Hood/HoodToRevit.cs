@@ -119,7 +119,7 @@ namespace DalneNex.Connect.Revit.Product.Hood
 			// before grouping.
 			supplyInstance = CreateSupplyInstance(supplyFamilySymbol);
 
-			SetOffset(kitchenHood.BottomLevelOfTheHood, supplyInstance);
+			if (!isImport) { SetOffset(kitchenHood.BottomLevelOfTheHood, supplyInstance); }
 
 			SetSystems((FamilyInstance) supplyInstance, DuctSystemType.SupplyAir, FlowDirectionType.In, kitchenHood.SelectedSupplySystem.ID);
 

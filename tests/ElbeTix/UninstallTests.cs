@@ -1,7 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using RestartManagerWrapper;
@@ -10,7 +13,8 @@ using Xunit;
 namespace DalneNex.Tests.ElbeTix
 {
     // ElbeTix runs as its own process, as a user starts it, with its own home, registry and
-    // telemetry folder. Nothing holds its files open and debug mode is off, so it shows no dialog.
+    // telemetry folder. Only the tray app holds a file open, which the uninstaller ends itself, and
+    // debug mode is off, so it shows no dialog.
     public class UninstallTests : IDisposable
     {
         private readonly string scratch = Path.Combine(Path.GetTempPath(), "elbetix-" + Guid.NewGuid().ToString("N"));
@@ -62,6 +66,16 @@ namespace DalneNex.Tests.ElbeTix
                 "LocalServerPath", Path.Combine(app, "MagiLocalServer.exe"), "CurrentVersion", "2.1.0.0");
             RecordPlugin("Revit", revit, revitConfig);
             RecordPlugin("Autocad", acad, Path.Combine(acad, "PackageContents.xml"));
+            // The tray app runs from its folder and holds its own file open.
+            string tray = CreateFile("Welvidor Oy", "DalneNex for Windows", "SystemTray", "SystemTray.exe");
+            File.Copy("/bin/sh", tray, true);
+            var holder = Process.Start(new ProcessStartInfo(tray, "-c 'exec 3<\"$0\"; echo open; read x' \"" + tray + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true
+            });
+            Assert.Equal("open", holder.StandardOutput.ReadLine());
 
             var start = new ProcessStartInfo("mono", "\"" + typeof(RestartManager).Assembly.Location + "\" Uninstall=1 ClientID=abc Browser=browser1") { UseShellExecute = false };
             start.EnvironmentVariables["HOME"] = Home;
@@ -76,6 +90,7 @@ namespace DalneNex.Tests.ElbeTix
                 Assert.True(exited, "the uninstaller did not end (a dialog is open?)");
                 Assert.Equal(0, uninstall.ExitCode);
             }
+            Assert.True(holder.WaitForExit(10000));
 
             foreach (string folder in new[] { Path.GetDirectoryName(app), uninstaller, revit, acad })
                 Assert.False(Directory.Exists(folder), folder);
@@ -88,6 +103,44 @@ namespace DalneNex.Tests.ElbeTix
             JToken data = sent["Data"];
             Assert.Equal(new[] { "abc", "browser1", "2", "1", "True", "" },
                 new[] { data["ClientID"], data["Browser"], data["OldVersion"]["Major"], data["OldVersion"]["Minor"], data["UnInstallationSuccessful"], data["UnInstallationErrorMessage"] }.Select(v => (string)v));
+        }
+
+        [Fact]
+        public void ShowingTheWaitDialogAgainEndsTheFirstOne()
+        {
+            Type type = typeof(RestartManager).Assembly.GetType("ElbeTix.InstallDlgShower");
+            object shower = Activator.CreateInstance(type);
+            type.GetMethod("Show").Invoke(shower, new object[] { false });
+            Thread first = (Thread)type.GetProperty("UIThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shower);
+            type.GetMethod("Show").Invoke(shower, new object[] { false });
+            ((IDisposable)shower).Dispose();
+            bool ended = first.Join(10000);
+            if (!ended)
+                first.Abort();
+            Assert.True(ended, "the first dialog is still open");
+        }
+
+        [Fact]
+        public void ZipBesideTheAppIsExtractedWhileAnotherReaderHasItOpen()
+        {
+            string source = Path.Combine(scratch, "source"), target = Path.Combine(scratch, "target");
+            Directory.CreateDirectory(source);
+            Directory.CreateDirectory(target);
+            File.WriteAllText(Path.Combine(source, "app.txt"), "x");
+            string name = Path.GetFileName(scratch) + ".zip";
+            string zip = Path.Combine(Path.GetDirectoryName(typeof(RestartManager).Assembly.Location), name);
+            ZipFile.CreateFromDirectory(source, zip);
+            try
+            {
+                // The zip is only read, so it opens beside a reader that lets others read only.
+                using (File.OpenRead(zip))
+                    typeof(RestartManager).Assembly.GetType("ElbeTix.ZipUtils").GetMethod("UnzipZIPFile").Invoke(null, new object[] { name, target, true });
+            }
+            finally
+            {
+                File.Delete(zip);
+            }
+            Assert.Equal("x", File.ReadAllText(Path.Combine(target, "app.txt")));
         }
     }
 }

@@ -194,7 +194,7 @@ namespace Costura
                     nullCache[e.Name] = true;
                 }
 
-                if (assemblyName.Flags == AssemblyNameFlags.Retargetable)
+                if ((assemblyName.Flags & AssemblyNameFlags.Retargetable) != 0)
                 {
                     // This is needed to load retargetable assemblies
                     // See http://blogs.msdn.com/b/suzcook/archive/2003/05/29/57143.aspx

@@ -47,6 +47,7 @@ namespace ElbeTix
             var strUninstalling = Properties.Resources.str_Uninstalling;
             var strDalneNex = Properties.Resources.str_DalneNex;
             var strPleaseWait = Properties.Resources.str_Description_DalneNex_please_wait;
+            this.KillUIThread();
             this.UIThread = new Thread( () =>
             {
                 InstallDlgShower.DlgInstalling = new Installing( strInstalling, strUninstalling, strDalneNex, strPleaseWait ) { IsInstalling = isInstalling };

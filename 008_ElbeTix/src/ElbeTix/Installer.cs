@@ -198,9 +198,11 @@ namespace ElbeTix
             {
                 List<string> files = isDirectory ? Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories).ToList() : new List<string>() { path };
 
-                List<string> processInfo = RestartManager.EnumerateProcessesUsingFiles(files.ToArray()).Where(p => p != null && p.Id != 0 && !p.HasExited).Select(p => p.MainWindowHandle != IntPtr.Zero && !String.IsNullOrEmpty(p.MainWindowTitle) ? p.MainWindowTitle : p.ProcessName).ToList();
+                List<Process> processes = RestartManager.EnumerateProcessesUsingFiles(files.ToArray()).Where(p => p != null && p.Id != 0 && !p.HasExited).ToList();
+                List<string> processInfo = processes.Select(p => p.MainWindowHandle != IntPtr.Zero && !String.IsNullOrEmpty(p.MainWindowTitle) ? p.MainWindowTitle : p.ProcessName).ToList();
 
-                // delete local server if it is the only process which has files open.
+                // The user is asked to close the apps only when neither the local server nor the
+                // tray app is among them; those two are ended here, and the files checked again.
                 if (processInfo.Count > 0 && !processInfo.Where(p => p == Path.GetFileNameWithoutExtension(LocalServerExeName) || p == Path.GetFileNameWithoutExtension(SystemTrayAppExeName)).Any())
                 {
                     using (new StopWatchStopper(Watch))
@@ -211,6 +213,8 @@ namespace ElbeTix
                 }
                 else if (processInfo.Count == 0)
                     tryAgain = false;
+                else
+                    processes.Where((p, i) => processInfo[i] == Path.GetFileNameWithoutExtension(LocalServerExeName) || processInfo[i] == Path.GetFileNameWithoutExtension(SystemTrayAppExeName)).ToList().ForEach(p => { p.Kill(); p.WaitForExit(); });
             } while (tryAgain == true);
         }
 

@@ -26,7 +26,7 @@ namespace ElbeTix
             string appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // FileMode.Open throws if the file is absent, so only the embedded path reaches the
             // null-stream check.
-            using (FileStream fs = new FileStream(Path.Combine(appPath, name), FileMode.Open))
+            using (FileStream fs = new FileStream(Path.Combine(appPath, name), FileMode.Open, FileAccess.Read))
             {
                 UnzipStream(name, path, cleanPath, fs);
             }

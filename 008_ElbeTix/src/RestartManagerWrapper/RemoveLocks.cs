@@ -120,7 +120,7 @@ namespace RestartManagerWrapper
                             if (pnProcInfo == 0) break;
 
                             // produce output
-                            foreach (var app in rgAffectedApps)
+                            foreach (var app in rgAffectedApps.Take((int)pnProcInfo))
                             {
                                 Process proc = null;
                                 try

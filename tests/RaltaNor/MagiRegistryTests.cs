@@ -90,8 +90,8 @@ namespace DalneNex.Tests.RaltaNor
         {
             var registry = new MagiRegistry { ClientID = "client-1", PluginInfoAvailable = true };
             registry.SetRSSFeeds(new Dictionary<string, string> { { "Germany", "http://feeds.example/de.xml" } });
-            registry.SetProtocolHandler("URL:DalneNex", "dalnenex.exe", "/opt/dalnenex/dalnenex.exe");
-            Assert.Equal("/opt/dalnenex/dalnenex.exe %1", registry.ProtocolShellOpenCommandKeyDefaultValue);
+            registry.SetProtocolHandler("URL:DalneNex", "dalnenex.exe", "/opt/dalne nex/dalnenex.exe");
+            Assert.Equal("\"/opt/dalne nex/dalnenex.exe\" \"%1\"", registry.ProtocolShellOpenCommandKeyDefaultValue);
             Assert.False(registry.IEWarnOnOpenForMagiCADProtocol);
             Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\DalneNexTest").SetValue("DisplayName", "DalneNex for Windows 2.0");
             Assert.True(registry.UninstallerSpecified);

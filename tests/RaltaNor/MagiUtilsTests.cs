@@ -20,6 +20,7 @@ namespace DalneNex.Tests.RaltaNor
             Assert.Equal("Valve(DN50)_v2.rfa", MagiUtils.GetSafeRfaName("Valve<DN50>.v2.rfa"));
             Assert.Equal("Valve(DN50)_v2", MagiUtils.GetSafeRfaName("Valve[DN50]_v2"));
             Assert.Equal("a_b(c)_d.rfa", MagiUtils.GetSafeFileName("a/b{c}.d.rfa", true));
+            Assert.Equal("a_b(c).rfa", MagiUtils.GetSafeFileName(@"a\b{c}.rfa", true));
         }
 
         [Fact]

@@ -684,8 +684,9 @@ namespace RaltaNor
             ProtocolDefaultIconDefaultValue = exeName + ",1";
             ProtocolShellKeyDefaultValue = ""; // Causes Internet Explorer 9 to remove the untrusted status from the protocol handler (ver 5.4)
             ProtocolShellOpenKeyDefaultValue = ""; // Causes Internet Explorer 9 to remove the untrusted status from the protocol handler (ver 5.4)
-            // %1 is replaced by the whole link that was opened, scheme included.
-            ProtocolShellOpenCommandKeyDefaultValue = fullPath + " %1";
+            // %1 is replaced by the whole link that was opened, scheme included. The quotes keep the
+            // path and the link one argument each, spaces and all.
+            ProtocolShellOpenCommandKeyDefaultValue = "\"" + fullPath + "\" \"%1\"";
             try
             {
                 IEWarnOnOpenForMagiCADProtocol = false;

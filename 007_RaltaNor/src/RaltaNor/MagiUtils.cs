@@ -222,7 +222,7 @@ namespace RaltaNor
 			string name = fileName;
 
 			// firstly - replace any invalid chars in the file name
-			var regexInvalidChars = new Regex("[" + String.Join(",", Path.GetInvalidFileNameChars()) + "]");
+			var regexInvalidChars = new Regex("[" + Regex.Escape(String.Join(",", Path.GetInvalidFileNameChars())) + "]");
 			// The comma separators sit inside the character class, so commas in the name also
 			// become underscores.
 			name = regexInvalidChars.Replace(name, "_");
@@ -251,7 +251,7 @@ namespace RaltaNor
 		    var regexCloseCurlyBraceChar = new Regex("[},>,\\]]");
 		    var replacedCurlyBrace2 = regexCloseCurlyBraceChar.Replace(replacedCurlyBrace, ")");
 
-		    var regexInvalidChars = new Regex("[~,/,|,.,:,;,?,\\,´,`,*,%,',\"]");
+		    var regexInvalidChars = new Regex("[~,/,|,.,:,;,?,\\\\,´,`,*,%,',\"]");
 			var replacedInvalidChars = regexInvalidChars.Replace(replacedCurlyBrace2, "_");
 		    return replacedInvalidChars+ext;
 	    }
@@ -447,6 +447,7 @@ namespace RaltaNor
                     var proxy = ChannelFactory<IDownloadService>.CreateChannel(binding, address);
 
                     proxy.Stop(installedPluginsToStop);
+                    CloseWCFChannel(proxy);
                 }
                 catch (Exception)
                 {
@@ -472,7 +473,14 @@ namespace RaltaNor
             {
                 RunningServiceProcesses().ForEach(p =>
                 {
-                    p.Kill();
+                    try
+                    {
+                        p.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // It exited on its own after the check.
+                    }
                 });
             }
 
@@ -515,6 +523,7 @@ namespace RaltaNor
 
                     var proxy = ChannelFactory<IDownloadService>.CreateChannel(binding, address);
                     result = proxy.ActivePlugins();
+                    CloseWCFChannel(proxy);
                 }
                 catch (Exception)
                 {

@@ -99,10 +99,11 @@ namespace RenriRix
                 connInfoJson = JsonConvert.SerializeObject(connInfoObject);
             }
 
-            string encodedInfo = Convert.ToBase64String(Encoding.UTF8.GetBytes(connInfoJson));
+            string encodedInfo = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(connInfoJson)));
             string baseUrl = uriBuilder.ToString();
             // The encoded connection data always becomes the last path segment, with exactly one
-            // '/' before it; UpdateTokenIfRequired relies on this layout.
+            // '/' before it; UpdateTokenIfRequired relies on this layout. The Base64 text is
+            // escaped, so its '/' and '+' stay inside that segment.
             Request request = new Request(baseUrl + (baseUrl.EndsWith("/") ? encodedInfo : "/" + encodedInfo));
             request.Headers.Set("User-Agent", string.Format("RenriRix {0}", connInfo.ControllerVersion));
             EOControl.WebView.LoadRequest(request);
@@ -147,11 +148,12 @@ namespace RenriRix
                 case 132:
                     commandEventArgs.Handled = true;
                     break;
-                // Command 103 is bound to the F5 shortcut with the extra modifier below; it only
-                // refreshes the token held in lastTokenUsed and does not navigate.
+                // Command 103 is bound to the F5 shortcut with the extra modifier below; it reloads
+                // the page at the address with the token refreshed when required.
                 case 103:
                     string url = EOControl.WebView.Url;
-                    TryUpdateTokenIfRequired(ref url);
+                    if (TryUpdateTokenIfRequired(ref url))
+                        EOControl.WebView.Url = url;
                     break;
             }
         }
@@ -303,11 +305,10 @@ namespace RenriRix
             }
 
             // The token is taken as everything after the last '/', matching how ShowDialog appends
-            // the Base64 connection data as the final path segment. Base64 can itself contain '/',
-            // so a payload with that character would be cut short here and fail to decode.
+            // the escaped Base64 connection data as the final path segment.
             int tokenStart = url.LastIndexOf('/') + 1;
             string encodedInfo = url.Substring(url.LastIndexOf('/') + 1);
-            string connInfoJson = Encoding.UTF8.GetString(Convert.FromBase64String(encodedInfo));
+            string connInfoJson = Encoding.UTF8.GetString(Convert.FromBase64String(Uri.UnescapeDataString(encodedInfo)));
             DalneNexConnectionInfo connInfo = JsonConvert.DeserializeObject<DalneNexConnectionInfo>(connInfoJson);
             // A token equal to the one seen on the previous call is treated as stale and replaced
             // with a fresh one; a different token is only remembered. So the first pass through a
@@ -317,7 +318,7 @@ namespace RenriRix
             {
                 connInfo.Token = Authenticator.GetToken();
                 connInfoJson = JsonConvert.SerializeObject(connInfo);
-                encodedInfo = Convert.ToBase64String(Encoding.UTF8.GetBytes(connInfoJson));
+                encodedInfo = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(connInfoJson)));
                 url = url.Substring(0, tokenStart) + encodedInfo;
             }
             else

@@ -450,8 +450,10 @@ namespace RenriRix
                         // Delete all caches and visited links.
                         foreach (string dir in Directory.GetDirectories(EOEngine.Options.CachePath, "*cache", SearchOption.AllDirectories).ToList())
                         {
+                            // A cache directory inside one deleted above is already gone.
                             var path = new DirectoryInfo(dir);
-                            path.Delete(true);
+                            if (path.Exists)
+                                path.Delete(true);
                         }
 
                         var files = Directory.GetFiles(EOEngine.Options.CachePath, "visited links", SearchOption.AllDirectories);

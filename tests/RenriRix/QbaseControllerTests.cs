@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using MagiQpd;
@@ -16,6 +17,29 @@ namespace DalneNex.Tests.RenriRix
         private static CConnectionPortSizes Port(short number, double diameter)
         {
             return new CConnectionPortSizes { connectionNumber = number, diameter = diameter };
+        }
+
+        private class Link
+        {
+            private Link back;
+            public Link Next;
+
+            public Link Append(Link next)
+            {
+                Next = next;
+                next.back = this;
+                return next;
+            }
+        }
+
+        private class Item : Link
+        {
+            public int Value;
+
+            public Item(int value)
+            {
+                Value = value;
+            }
         }
 
         [Fact]
@@ -70,6 +94,10 @@ namespace DalneNex.Tests.RenriRix
             Assert.Equal(new[] { "P1", "P2" }, controller.ReadAllIDs(Terminal).Keys);
             Assert.Equal(new[] { "P2" }, controller.ReadAllIDs<short>(null, aid.SizingMode, "GT", 3).Keys);
             Assert.Equal(new[] { "P1", "D1" }, controller.ReadAllIDs<short>(null, aid.SizingMode, "EQ", 2).Keys);
+
+            // An id held in two classes is listed once, with the first class.
+            controller.SetEntry(new Entry(cid.QmodelAttachment, "P1"));
+            Assert.Equal(Terminal, controller.ReadAllIDs()["P1"]);
         }
 
         [Fact]
@@ -88,6 +116,11 @@ namespace DalneNex.Tests.RenriRix
             Assert.True(controller.SetProperty(Terminal, "P1", length));
             Assert.Equal(12.5m, controller.GetProperty(Terminal, "P1", 40, typeof(decimal)).GetValue<decimal>());
             Assert.Equal((ushort)2, controller.GetProperty(Terminal, "P1", aid.SizingMode, typeof(ushort)).GetValue<ushort>());
+            ProductAttribute sizes = new ProductAttribute(41, null);
+            sizes.SetValue(new ushort[] { 1, 60000 });
+            Assert.True(controller.SetProperty(Terminal, "P2", sizes));
+            Assert.Equal(new ushort[] { 1, 60000 }, controller.GetProperty(Terminal, "P2", 41, typeof(ushort[])).GetValue<ushort[]>());
+            Assert.Null(controller.GetProperty(Terminal, "P2", 42, typeof(long[])));
 
             // The copy leaves the target active and unsaved; the owner of the file saves it.
             Assert.True(controller.CopyProperty(Terminal, "P1", Terminal, "P2", aid.ProductCodeForHumanUsers, typeof(string)));
@@ -157,6 +190,25 @@ namespace DalneNex.Tests.RenriRix
             Assert.True(CompareUtils.AreEqual(new[] { Port(1, 125), null }, new[] { Port(1, 125), null }));
             Assert.False(CompareUtils.AreEqual(new[] { Port(1, 125) }, new[] { (CConnectionPortSizes)null }));
             Assert.False(CompareUtils.AreEqual(new[] { Port(1, 125) }, new[] { Port(1, 125), Port(2, 160) }));
+        }
+
+        [Fact]
+        public void AreEqualComparesNestedGenericAndLinkedValues()
+        {
+            Assert.False(CompareUtils.AreEqual(new[] { new[] { 1 } }, new[] { new[] { 2 } }));
+            Assert.False(CompareUtils.AreEqual(new List<int[]> { new[] { 1 } }, new List<int[]> { new[] { 2 } }));
+            Assert.True(CompareUtils.AreEqual(new Dictionary<string, int> { { "a", 1 } }, new Dictionary<string, int> { { "a", 1 } }));
+            Assert.False(CompareUtils.AreEqual(new Dictionary<string, int> { { "a", 1 } }, new Dictionary<string, int> { { "a", 2 } }));
+            Assert.True(CompareUtils.AreEqual(Tuple.Create(1), Tuple.Create(1)));
+            Assert.False(CompareUtils.AreEqual(Tuple.Create(1), Tuple.Create(2)));
+            // The two last items differ only in the private link back to their first one.
+            Assert.False(CompareUtils.AreEqual(new Item(1).Append(new Item(3)), new Item(2).Append(new Item(3))));
+            Item first = new Item(1), second = new Item(1);
+            first.Append(first);
+            second.Append(second);
+            Assert.True(CompareUtils.AreEqual(first, second));
+            second.Value = 2;
+            Assert.False(CompareUtils.AreEqual(first, second));
         }
     }
 }

@@ -8,6 +8,11 @@ namespace RenriRix.Utils.QPD
 {
   public class CompareUtils
   {
+    [ThreadStatic]
+    private static List<object[]> pairsInProgress_m;
+
+    private static List<object[]> pairsInProgress => pairsInProgress_m = pairsInProgress_m ?? new List<object[]>();
+
     public static bool AreEqual(object first, object second)
     {
       // Exactly one null makes the values unequal. Two nulls count as equal.
@@ -30,14 +35,17 @@ namespace RenriRix.Utils.QPD
         if (type1.IsPrimitive || type1 == typeof (string))
           return first.Equals(second);
         bool flag2 = type1.IsArray;
-        bool flag3 = type1.IsGenericType;
+        // Only generic types that are collections are compared by element.
+        bool flag3 = type1.IsGenericType && first is IEnumerable;
         if (flag2 || flag3)
         {
           Type type3 = (Type) null;
           if (flag2)
             type3 = type1.GetElementType();
+          // A collection with several type arguments, such as a dictionary, is compared by its
+          // elements as objects.
           if (flag3)
-            type3 = ((IEnumerable<Type>) type1.GetGenericArguments()).Single<Type>();
+            type3 = type1.GetGenericArguments().Length == 1 ? type1.GetGenericArguments()[0] : typeof (object);
           // The element type is matched by its simple name. Each listed type uses the default
           // equality for that type.
           switch (type3.Name)
@@ -76,9 +84,9 @@ namespace RenriRix.Utils.QPD
               while (flag1 && index < objArray1.Length)
               {
                 // Elements match when they are the same reference, or both are non-null and equal
-                // field by field. A null paired with a non-null element makes the collections
-                // unequal.
-                flag1 &= objArray1[index] == objArray2[index] || objArray1[index] != (object) null && objArray2[index] != (object) null && CompareUtils.AreObjectsEqual(objArray1[index], objArray2[index]);
+                // by AreEqual, so inner collections are compared by element. A null paired with a
+                // non-null element makes the collections unequal.
+                flag1 &= objArray1[index] == objArray2[index] || objArray1[index] != (object) null && objArray2[index] != (object) null && CompareUtils.AreEqual(objArray1[index], objArray2[index]);
                 ++index;
               }
               return flag1;
@@ -100,15 +108,28 @@ namespace RenriRix.Utils.QPD
         return true;
       if (source == null || target == null)
         return false;
-      BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+      // A pair already being compared further up counts as equal, so back references end the
+      // recursion; any difference is still found where the pair is compared.
+      if (CompareUtils.pairsInProgress.Any<object[]>(pair => pair[0] == source && pair[1] == target))
+        return true;
+      CompareUtils.pairsInProgress.Add(new object[] { source, target });
+      BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
       // Each field value goes back through AreEqual, so nested objects and collections are
-      // compared recursively.
-      foreach (FieldInfo field in source.GetType().GetFields(bindingAttr))
+      // compared recursively. Base classes are walked too, for their private fields.
+      try
       {
-        object value1 = field.GetValue(source);
-        object value2 = field.GetValue(target);
-        if (!CompareUtils.AreEqual(value1, value2))
-          return false;
+        for (Type type = source.GetType(); type != null; type = type.BaseType)
+          foreach (FieldInfo field in type.GetFields(bindingAttr))
+          {
+            object value1 = field.GetValue(source);
+            object value2 = field.GetValue(target);
+            if (!CompareUtils.AreEqual(value1, value2))
+              return false;
+          }
+      }
+      finally
+      {
+        CompareUtils.pairsInProgress.RemoveAt(CompareUtils.pairsInProgress.Count - 1);
       }
       return true;
     }

@@ -161,8 +161,7 @@ namespace RenriRix.Utils.QPD
           {
             string id = string.Empty;
             currentQbaseFile.getObjId(ref id);
-            // Dictionary.Add throws on a duplicate id. Across several classes, the same record id
-            // in two classes throws ArgumentException.
+            // Record ids are unique within a class, so Add never meets a duplicate here.
             ids.Add(id, currClassID);
             hasMore = currentQbaseFile.fetchNextMember();
           }
@@ -176,7 +175,9 @@ namespace RenriRix.Utils.QPD
             {
               string id = string.Empty;
               currentQbaseFile.getObjId(ref id);
-              ids.Add(id, currClassID);
+              // An id held in two classes is listed with the first class that holds it.
+              if (!ids.ContainsKey(id))
+                ids.Add(id, currClassID);
               hasMore = currentQbaseFile.fetchNextMember();
             }
           }
@@ -572,14 +573,17 @@ namespace RenriRix.Utils.QPD
     /// <returns></returns>
     public bool ChangeId(uint classId, string currentRecordId, string newRecordId)
     {
-      if (HasEntry(classId, newRecordId))
-        return false;
-      if (!SetActiveRecord(classId, currentRecordId))
-        return false;
-      if (!currentQbaseFile.setObjId(newRecordId))
-        return false;
+      lock (threadLock)
+      {
+        if (HasEntry(classId, newRecordId))
+          return false;
+        if (!SetActiveRecord(classId, currentRecordId))
+          return false;
+        if (!currentQbaseFile.setObjId(newRecordId))
+          return false;
 
-      return currentQbaseFile.saveRec();
+        return currentQbaseFile.saveRec();
+      }
     }
 
     /// <summary>
@@ -777,18 +781,19 @@ namespace RenriRix.Utils.QPD
               long[] longV = null;
               int[] tmpintV = null;
               retrievedValue = currentQbaseFile.getLongArray(attrId, ref tmpintV) && tmpintV != null;
-              // Array.ConvertAll throws ArgumentNullException when the read left the array null.
-              // This case and the other widened array cases do not check for that before
-              // converting.
-              longV = Array.ConvertAll(tmpintV, iv => (long)iv);
+              // The widened array cases convert only an array that was read, so an absent
+              // attribute gives null.
+              if (retrievedValue)
+                longV = Array.ConvertAll(tmpintV, iv => (long)iv);
               prodAttr.SetValue(longV);
               break;
             case nameof(UInt16):
             case "ushort":
               ushort[] ushortV = null;
-              int[] tmpUShortV = null;
-              retrievedValue = currentQbaseFile.getLongArray(attrId, ref tmpUShortV) && tmpUShortV != null;
-              ushortV = Array.ConvertAll(tmpUShortV, iv => (ushort)iv);
+              short[] tmpUShortV = null;
+              retrievedValue = currentQbaseFile.getShortArray(attrId, ref tmpUShortV) && tmpUShortV != null;
+              if (retrievedValue)
+                ushortV = Array.ConvertAll(tmpUShortV, iv => (ushort)iv);
               prodAttr.SetValue(ushortV);
               break;
             case nameof(UInt32):
@@ -796,7 +801,8 @@ namespace RenriRix.Utils.QPD
               uint[] uintV = null;
               int[] tmpUIntV = null;
               retrievedValue = currentQbaseFile.getLongArray(attrId, ref tmpUIntV) && tmpUIntV != null;
-              uintV = Array.ConvertAll(tmpUIntV, iv => (uint)iv);
+              if (retrievedValue)
+                uintV = Array.ConvertAll(tmpUIntV, iv => (uint)iv);
               prodAttr.SetValue(uintV);
               break;
             case nameof(UInt64):
@@ -804,7 +810,8 @@ namespace RenriRix.Utils.QPD
               ulong[] ulongV = null;
               int[] tmpIntV = null;
               retrievedValue = currentQbaseFile.getLongArray(attrId, ref tmpIntV) && tmpIntV != null;
-              ulongV = Array.ConvertAll(tmpIntV, ulv => (ulong)ulv);
+              if (retrievedValue)
+                ulongV = Array.ConvertAll(tmpIntV, ulv => (ulong)ulv);
               prodAttr.SetValue(ulongV);
               break;
             case nameof(Single):
@@ -824,7 +831,8 @@ namespace RenriRix.Utils.QPD
               decimal[] decimalV = null;
               double[] tmpDoubleV = null;
               retrievedValue = currentQbaseFile.getDoubleArray(attrId, ref tmpDoubleV) && tmpDoubleV != null;
-              decimalV = Array.ConvertAll(tmpDoubleV, dv => (decimal)dv);
+              if (retrievedValue)
+                decimalV = Array.ConvertAll(tmpDoubleV, dv => (decimal)dv);
               prodAttr.SetValue(decimalV);
               break;
             case nameof(String):

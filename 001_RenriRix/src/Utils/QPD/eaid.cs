@@ -20,18 +20,19 @@ namespace RenriRix.Utils.QPD
             get
             {
                 // Lazy build with no lock; two threads on first access could each build and assign
-                // a dictionary.
+                // a dictionary, but only once it is filled.
                 if (aidNames == null)
                 {
-                    aidNames = new Dictionary<short, string>();
+                    Dictionary<short, string> names = new Dictionary<short, string>();
                     // Only public static constant Int16 fields of the library class are taken;
                     // FlattenHierarchy also pulls in inherited constants.
                     foreach (FieldInfo fi in typeof(MagiQpd.aid).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy).Where(fi => fi.FieldType == typeof(Int16) && fi.IsLiteral && !fi.IsInitOnly).ToArray())
                     {
                         // Add throws if two constants share a value, so the library must keep
                         // attribute ids distinct.
-                        aidNames.Add((short)fi.GetValue(null), fi.Name);
+                        names.Add((short)fi.GetValue(null), fi.Name);
                     }
+                    aidNames = names;
                 }
 
                 return aidNames;

@@ -19,14 +19,16 @@ namespace RenriRix.Utils.QPD
             {
                 if (cidNames == null)
                 {
-                    cidNames = new Dictionary<uint, string>();
+                    Dictionary<uint, string> names = new Dictionary<uint, string>();
                     // Same rule as the attribute map: public literal UInt32 constants, inherited
                     // ones included.
                     foreach (FieldInfo fi in typeof(cid).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy).Where(fi => fi.FieldType == typeof(UInt32) && fi.IsLiteral && !fi.IsInitOnly).ToArray())
                     {
                         // Duplicate class id values make Add throw on first access.
-                        cidNames.Add((UInt32)fi.GetValue(null), fi.Name);
+                        names.Add((UInt32)fi.GetValue(null), fi.Name);
                     }
+                    // Assigned only once filled, so another thread never reads a partial map.
+                    cidNames = names;
                 }
 
                 return cidNames;

@@ -120,36 +120,35 @@ namespace DalneNex.Connect.Revit
             {
                 if (IsMagiCADLoaded(versionNumber))
                 {
-                    using (RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber))
+                    RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber);
+                    if (mcadVerKey != null)
                     {
-                        if (mcadVerKey != null)
+                        object interfaceLang = mcadVerKey.GetValue("InterfaceLng");
+                        mcadVerKey.Close();
+                        if (interfaceLang != null)
                         {
-                            object interfaceLang = mcadVerKey.GetValue("InterfaceLng");
-                            if (interfaceLang != null)
+                            switch (System.Convert.ToInt32(interfaceLang))
                             {
-                                switch (System.Convert.ToInt32(interfaceLang))
-                                {
-                                    case 1514:
-                                        break;
-                                    case 1512:
-                                        uiLanguage = "en";
-                                        break;
-                                    case 1513:
-                                        uiLanguage = "de";
-                                        break;
-                                    case 1515:
-                                        uiLanguage = "fr";
-                                        break;
-                                    case 1528:
-                                        uiLanguage = "ru";
-                                        break;
-                                    case 1539:
-                                        uiLanguage = "zh-CN";
-                                        break;
-                                    default:
-                                        break;
+                                case 1514:
+                                    break;
+                                case 1512:
+                                    uiLanguage = "en";
+                                    break;
+                                case 1513:
+                                    uiLanguage = "de";
+                                    break;
+                                case 1515:
+                                    uiLanguage = "fr";
+                                    break;
+                                case 1528:
+                                    uiLanguage = "ru";
+                                    break;
+                                case 1539:
+                                    uiLanguage = "zh-CN";
+                                    break;
+                                default:
+                                    break;
 
-                                }
                             }
                         }
                     }
@@ -207,19 +206,19 @@ namespace DalneNex.Connect.Revit
             {
                 if (!IsMagiCADLoaded(versionNumber))
                 {
-                    using (RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber))
+                    RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber);
+
+                    if (mcadVerKey != null)
                     {
-                        if (mcadVerKey != null)
+                        object version = mcadVerKey.GetValue("CurrentVersion");
+                        mcadVerKey.Close();
+                        if (version != null)
                         {
-                            object version = mcadVerKey.GetValue("CurrentVersion");
-                            if (version != null)
+                            int mcad_year = 0;
+                            Int32.TryParse(version.ToString().Substring(0, 4), out mcad_year);
+                            if (mcad_year >= 2017 && version.ToString().ToUpper().Contains("UR"))
                             {
-                                int mcad_year = 0;
-                                Int32.TryParse(version.ToString().Substring(0, 4), out mcad_year);
-                                if (mcad_year >= 2017 && version.ToString().ToUpper().Contains("UR"))
-                                {
-                                    magicadVersion = version.ToString();
-                                }
+                                magicadVersion = version.ToString();
                             }
                         }
                     }

@@ -52,39 +52,37 @@ namespace DalneNex.Connect.Revit
                         }
                     }
 
-                    using (mcadVerKey)
+                    if (mcadVerKey != null)
                     {
-                        if (mcadVerKey != null)
+                        object magicadVersion = mcadVerKey.GetValue("CurrentVersion");
+                        object userPreferences = mcadVerKey.GetValue("userPreferences");
+                        mcadVerKey.Close();
+
+                        if (magicadVersion != null)
                         {
-                            object magicadVersion = mcadVerKey.GetValue("CurrentVersion");
-                            object userPreferences = mcadVerKey.GetValue("userPreferences");
+                            int pl_version = 0;
+                            Int32.TryParse(platformVersion, out pl_version);
 
-                            if (magicadVersion != null)
+                            if (pl_version > 2016)
                             {
-                                int pl_version = 0;
-                                Int32.TryParse(platformVersion, out pl_version);
-
-                                if (pl_version > 2016)
+                                string mcad_version = Convert.ToString(magicadVersion);
+                                int mcad_year = 0;
+                                Int32.TryParse(mcad_version.Substring(0, 4), out mcad_year);
+                                if (mcad_year >= 2017 && mcad_version.ToUpper().Contains("UR"))
                                 {
-                                    string mcad_version = Convert.ToString(magicadVersion);
-                                    int mcad_year = 0;
-                                    Int32.TryParse(mcad_version.Substring(0, 4), out mcad_year);
-                                    if (mcad_year >= 2017 && mcad_version.ToUpper().Contains("UR"))
+                                    if (userPreferences != null)
                                     {
-                                        if (userPreferences != null)
+                                        int userPreferencesValue = Convert.ToInt32(userPreferences);
+                                        if (userPreferencesValue > 0)
                                         {
-                                            int userPreferencesValue = Convert.ToInt32(userPreferences);
-                                            if (userPreferencesValue > 0)
-                                            {
-                                                showTab = IsBitSet(userPreferencesValue, 8);
-                                            }
+                                            showTab = IsBitSet(userPreferencesValue, 8);
                                         }
-
                                     }
+
                                 }
-
-
                             }
+
+
                         }
                     }
                 }

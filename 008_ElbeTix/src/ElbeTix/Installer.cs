@@ -203,7 +203,8 @@ namespace ElbeTix
 
                 // The user is asked to close the apps only when neither the local server nor the
                 // tray app is among them; those two are ended here, and the files checked again.
-                if (processInfo.Count > 0 && !processInfo.Where(p => p == Path.GetFileNameWithoutExtension(LocalServerExeName) || p == Path.GetFileNameWithoutExtension(SystemTrayAppExeName)).Any())
+                Func<string, bool> isServerOrTray = p => p == Path.GetFileNameWithoutExtension(LocalServerExeName) || p == Path.GetFileNameWithoutExtension(SystemTrayAppExeName);
+                if (processInfo.Count > 0 && !processInfo.Where(isServerOrTray).Any())
                 {
                     using (new StopWatchStopper(Watch))
                         if (MessageBox.Show(MagiUtils.SafeFormat(Properties.Resources.str_Please_close_the_following_apps_and, "Please close applications using files and click ok",
@@ -214,7 +215,7 @@ namespace ElbeTix
                 else if (processInfo.Count == 0)
                     tryAgain = false;
                 else
-                    processes.Where((p, i) => processInfo[i] == Path.GetFileNameWithoutExtension(LocalServerExeName) || processInfo[i] == Path.GetFileNameWithoutExtension(SystemTrayAppExeName)).ToList().ForEach(p => { p.Kill(); p.WaitForExit(); });
+                    processes.Where((p, i) => isServerOrTray(processInfo[i])).ToList().ForEach(p => { p.Kill(); p.WaitForExit(); });
             } while (tryAgain == true);
         }
 

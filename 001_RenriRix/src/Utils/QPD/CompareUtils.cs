@@ -9,9 +9,7 @@ namespace RenriRix.Utils.QPD
   public class CompareUtils
   {
     [ThreadStatic]
-    private static List<object[]> pairsInProgress_m;
-
-    private static List<object[]> pairsInProgress => pairsInProgress_m = pairsInProgress_m ?? new List<object[]>();
+    private static List<object[]> pairsInProgress;
 
     public static bool AreEqual(object first, object second)
     {
@@ -110,9 +108,10 @@ namespace RenriRix.Utils.QPD
         return false;
       // A pair already being compared further up counts as equal, so back references end the
       // recursion; any difference is still found where the pair is compared.
-      if (CompareUtils.pairsInProgress.Any<object[]>(pair => pair[0] == source && pair[1] == target))
+      List<object[]> pairs = CompareUtils.pairsInProgress = CompareUtils.pairsInProgress ?? new List<object[]>();
+      if (pairs.Any<object[]>(pair => pair[0] == source && pair[1] == target))
         return true;
-      CompareUtils.pairsInProgress.Add(new object[] { source, target });
+      pairs.Add(new object[] { source, target });
       BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
       // Each field value goes back through AreEqual, so nested objects and collections are
       // compared recursively. Base classes are walked too, for their private fields.
@@ -129,7 +128,7 @@ namespace RenriRix.Utils.QPD
       }
       finally
       {
-        CompareUtils.pairsInProgress.RemoveAt(CompareUtils.pairsInProgress.Count - 1);
+        pairs.RemoveAt(pairs.Count - 1);
       }
       return true;
     }

@@ -1,4 +1,4 @@
-// The MagiCAD API client (002) as the host runs it: MagiCAD's add-in registers its API service at
+// The MagiCAD API client as the host runs it: MagiCAD's add-in registers its API service at
 // start-up, then the plug-in's client registers its server when the application is initialized or a
 // document is opened.
 using System;

@@ -20,7 +20,7 @@ using Welvidor = DalneNex.Connect.Revit.Welvidor;
 
 namespace DalneNex.Tests.AddIns
 {
-    // The add-ins share the MagiCAD API's service and access and the update check with the 006 tests.
+    // The add-ins share the MagiCAD API's service and access and the update check with the Revit tests.
     [Collection("Revit")]
     public class AddInSettingsTests
     {

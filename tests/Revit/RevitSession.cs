@@ -21,7 +21,7 @@ using Xunit;
 namespace DalneNex.Tests.Revit
 {
     /// <summary>
-    /// The 006 tests share static state (services, the granted API, the updater, the registry,
+    /// The Revit tests share static state (services, the granted API, the updater, the registry,
     /// MagiNews), so they run alone, after the tests that run in parallel.
     /// </summary>
     [CollectionDefinition("Revit", DisableParallelization = true)]

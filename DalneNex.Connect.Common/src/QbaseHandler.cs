@@ -22,7 +22,7 @@ namespace DalneNex.Connect.Common
         private IProductData productData;
 
         /// <summary>
-        /// qbaseFile starts empty here; OpenQdpStream must load productData.QpdStream before
+        /// qbaseFile starts empty here; OpenQpdStream must load productData.QpdStream before
         /// GetProductData can find anything.
         /// </summary>
         public QbaseHandler(string appName, IProductData productData)
@@ -94,7 +94,7 @@ namespace DalneNex.Connect.Common
         /// <summary>
         /// Must run before GetProductData. On failure it shows an error box and returns false.
         /// </summary>
-        public bool OpenQdpStream()
+        public bool OpenQpdStream()
         {
             bool result = qbaseFile.readStreamBuffer(productData.QpdStream);
             if (!result)

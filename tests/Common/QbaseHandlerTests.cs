@@ -29,7 +29,7 @@ namespace DalneNex.Tests.Common
         {
             QbaseHandler handler = new QbaseHandler("Tests", new ProductData { QpdStream = qpd, ProductID = productID, VariantID = variantID });
 
-            Assert.True(handler.OpenQdpStream());
+            Assert.True(handler.OpenQpdStream());
             Assert.Equal(found, handler.GetProductData());
             Assert.Equal(productClass, handler.ProductClass);
             Assert.Equal(productCode, handler.ProductCode);

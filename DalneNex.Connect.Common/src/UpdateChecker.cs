@@ -11,7 +11,7 @@ namespace DalneNex.Connect.Common
         /// This field is static, so only the first DownloadUpdate call across all instances
         /// downloads. Later calls return 0.
         /// </summary>
-        private static bool updateChecker;
+        private static bool downloadStarted;
         private PluginUpdater pluginUpdater;
 
         public UpdateChecker(string platform, string pluginName, string registrySubKey, string registryValue)
@@ -38,9 +38,9 @@ namespace DalneNex.Connect.Common
         {
             int result = 0;
 
-            if (!updateChecker)
+            if (!downloadStarted)
             {
-                updateChecker = true;
+                downloadStarted = true;
                 result = pluginUpdater.DownloadPluginUpdate(false);
             }
 

@@ -70,9 +70,9 @@ namespace DalneNex.Connect.Common
             try
             {
                 //Close all old process.
-                Process[] procceses = Process.GetProcessesByName("MagiNews");
+                Process[] processes = Process.GetProcessesByName("MagiNews");
                 // Kills every process named MagiNews, including ones this instance did not start.
-                procceses.Where(p => p != null && p.Id != 0 && !p.HasExited).ToList().ForEach(p => p.Kill());
+                processes.Where(p => p != null && p.Id != 0 && !p.HasExited).ToList().ForEach(p => p.Kill());
             }
             catch (Exception)
             {

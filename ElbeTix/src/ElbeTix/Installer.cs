@@ -235,8 +235,8 @@ namespace ElbeTix
             {
                 try
                 {
-                    DirectoryInfo localServerSubFolder = new DirectoryInfo(folder);
-                    success = !localServerSubFolder.Exists;
+                    DirectoryInfo folderInfo = new DirectoryInfo(folder);
+                    success = !folderInfo.Exists;
                     if (!success)
                         Directory.Delete(folder, true);
                 }

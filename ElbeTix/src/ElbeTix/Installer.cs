@@ -261,8 +261,8 @@ namespace ElbeTix
             // create CAD plugin folders
             foreach (PluginPlatformVersion p in SupportedPluginVersions)
             {
-                Directory.CreateDirectory(GetCADPluginFullPath1(p.Platform , p.Version));
-                Directory.CreateDirectory(GetCADPluginFullPath2(p.Platform, p.Version));
+                Directory.CreateDirectory(GetCADModuleFolderFullPath(p.Platform , p.Version));
+                Directory.CreateDirectory(GetCADConfigFolderFullPath(p.Platform, p.Version));
             } 
 
             //create ProductData folder for latest product data files
@@ -329,7 +329,7 @@ namespace ElbeTix
                     PluginVersion = NewVersions[p.Platform],
                     ToBeRemoved = false,
                     PluginConfFileFullPath = GetCADConfigFileFullPath(p.Platform, p.Version),
-                    PluginModuleFullPath = GetCADPluginFullPath1(p.Platform, p.Version)
+                    PluginModuleFullPath = GetCADModuleFolderFullPath(p.Platform, p.Version)
                 }));
                 InstallationsToDelete.ForEach(p => Registry.RemovePlatformPlugin(p));
             }
@@ -512,7 +512,7 @@ namespace ElbeTix
         private string UninstallerFullPath { get { return Path.Combine(UninstallerFolder, UninstallerAppExeName); } }
 
         #region helper functions
-        private string GetCADPluginFullPath1(SupportedPluginPlatform platformType, string version, bool usePluginVersion = true, bool useVersion = true)
+        private string GetCADModuleFolderFullPath(SupportedPluginPlatform platformType, string version, bool usePluginVersion = true, bool useVersion = true)
         {
             string pluginVersion = usePluginVersion ? String.Format("_v{0}", get_PluginVersionMangled(platformType)) : "";
             string verStr = useVersion ? version : "";
@@ -524,17 +524,17 @@ namespace ElbeTix
         /// For Revit this is the year's Addins folder, one level above the module folder, where the
         /// .addin file lives. For AutoCAD it is the bundle folder itself.
         /// </summary>
-        private string GetCADPluginFullPath2(SupportedPluginPlatform platformType, string version, bool usePluginVersion = true, bool useVersion = true)
+        private string GetCADConfigFolderFullPath(SupportedPluginPlatform platformType, string version, bool usePluginVersion = true, bool useVersion = true)
         {
             if (platformType == SupportedPluginPlatform.Autocad)
-                return GetCADPluginFullPath1(platformType, version, usePluginVersion, useVersion);
+                return GetCADModuleFolderFullPath(platformType, version, usePluginVersion, useVersion);
             else
                 return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), String.Format(@"Autodesk\Revit\Addins\{0}", version));
         }
 
         private string GetCADConfigFileFullPath(SupportedPluginPlatform platformType, string version, bool usePluginVersion = true, bool useVersion = true)
         {
-            return Path.Combine(GetCADPluginFullPath2(platformType, version, usePluginVersion, useVersion), GetCADConfigFileName(platformType, true, usePluginVersion));
+            return Path.Combine(GetCADConfigFolderFullPath(platformType, version, usePluginVersion, useVersion), GetCADConfigFileName(platformType, true, usePluginVersion));
         }
 
         private string GetCADConfigFileName(SupportedPluginPlatform platformType, bool isDestinyName = true, bool usePluginVersion = true)
@@ -547,7 +547,7 @@ namespace ElbeTix
         private string GetCADMainModuleFileName(SupportedPluginPlatform platformType, string version)
         {
             string platformPluginName = (platformType == SupportedPluginPlatform.Autocad) ? "Acad" : "Revit";
-            return (Path.Combine(GetCADPluginFullPath1(platformType, version), String.Format("DalneNexPlugin{0}{1}.dll", platformPluginName, version)));
+            return (Path.Combine(GetCADModuleFolderFullPath(platformType, version), String.Format("DalneNexPlugin{0}{1}.dll", platformPluginName, version)));
         }
         #endregion helper functions
 
@@ -591,7 +591,7 @@ namespace ElbeTix
                     //special 1.0.0.0 for versions without plugin version info
                     PluginVersion = new Version("1.0.0.0"),
                     ToBeRemoved = false,
-                    PluginModuleFullPath = GetCADPluginFullPath1(SupportedPluginPlatform.Autocad, "2016", false, false),
+                    PluginModuleFullPath = GetCADModuleFolderFullPath(SupportedPluginPlatform.Autocad, "2016", false, false),
                     PluginConfFileFullPath = GetCADConfigFileFullPath(SupportedPluginPlatform.Autocad, "2016", false, false)
                 };
                 
@@ -602,7 +602,7 @@ namespace ElbeTix
                     PlatformVersion = "2016",
                     PluginVersion = new Version("1.0.0.0"),
                     ToBeRemoved = false,
-                    PluginModuleFullPath = GetCADPluginFullPath1(SupportedPluginPlatform.Revit, "2016", false),
+                    PluginModuleFullPath = GetCADModuleFolderFullPath(SupportedPluginPlatform.Revit, "2016", false),
                     PluginConfFileFullPath = GetCADConfigFileFullPath(SupportedPluginPlatform.Revit, "2016", false)
                 };
                 

@@ -514,7 +514,7 @@ namespace ElbeTix
         #region helper functions
         private string GetCADModuleFolderFullPath(SupportedPluginPlatform platformType, string version, bool usePluginVersion = true, bool useVersion = true)
         {
-            string pluginVersion = usePluginVersion ? String.Format("_v{0}", get_PluginVersionMangled(platformType)) : "";
+            string pluginVersion = usePluginVersion ? String.Format("_v{0}", GetPluginVersionMangled(platformType)) : "";
             string verStr = useVersion ? version : "";
             string relativePath = platformType == SupportedPluginPlatform.Autocad ? String.Format(@"Autodesk\ApplicationPlugins\DalneNex{0}{1}.bundle", verStr, pluginVersion) : String.Format(@"Autodesk\Revit\Addins\{0}\DalneNexForWindows{1}", version, pluginVersion);
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), relativePath);
@@ -541,7 +541,7 @@ namespace ElbeTix
         {
             // AutoCAD always uses PackageContents.xml. Revit gets the versioned name, e.g.
             // "DalneNexForWindows_v1_2_3_4.addin", only when both flags are true.
-            return (platformType == SupportedPluginPlatform.Autocad) ? "PackageContents.xml" : ((isDestinyName && usePluginVersion) ? String.Format("DalneNexForWindows_v{0}.addin", get_PluginVersionMangled(platformType)) : "DalneNexForWindows.addin");
+            return (platformType == SupportedPluginPlatform.Autocad) ? "PackageContents.xml" : ((isDestinyName && usePluginVersion) ? String.Format("DalneNexForWindows_v{0}.addin", GetPluginVersionMangled(platformType)) : "DalneNexForWindows.addin");
         }
 
         private string GetCADMainModuleFileName(SupportedPluginPlatform platformType, string version)
@@ -563,7 +563,7 @@ namespace ElbeTix
             }
         }
 
-        private string get_PluginVersionMangled(SupportedPluginPlatform platformType) { return NewVersions[platformType].ToString().Replace(".", "_"); }
+        private string GetPluginVersionMangled(SupportedPluginPlatform platformType) { return NewVersions[platformType].ToString().Replace(".", "_"); }
 
         private Dictionary<SupportedPluginPlatform, Version> NewVersions
         {

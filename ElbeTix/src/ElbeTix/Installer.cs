@@ -143,7 +143,7 @@ namespace ElbeTix
                 ap_appPackage.Attribute("AppVersion").Value = NewVersions[platform].ToString();
                 // A new ProductCode is generated on every call.
                 ap_appPackage.Attribute("ProductCode").Value = Guid.NewGuid().ToString();
-                ap_appPackage.Attribute("Name").Value = string.Format(string.Format(@"DalneNex for Windows v{0}", (string)NewVersions[platform].ToString()));
+                ap_appPackage.Attribute("Name").Value = string.Format(@"DalneNex for Windows v{0}", NewVersions[platform].ToString());
                 // update modulename (dll-file to load)
                 XElement ap_components = doc.Element("ApplicationPackage").Element("Components");
                 XElement ap_ComponentEntry = ap_components.Element("ComponentEntry");

@@ -314,9 +314,9 @@ namespace RaltaNor
         {
             // Deletes only the GUID record subkeys, so the platform version values and
             // InfoAvailable stay.
-            foreach (string platformName in InstalledPlatformPluginsKey.GetSubKeyNames())
+            foreach (string guid in InstalledPlatformPluginsKey.GetSubKeyNames())
             {
-                InstalledPlatformPluginsKey.DeleteSubKey(platformName);
+                InstalledPlatformPluginsKey.DeleteSubKey(guid);
             }
         }
 

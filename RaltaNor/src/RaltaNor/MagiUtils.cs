@@ -810,11 +810,11 @@ namespace RaltaNor
 
         }
 
-        public static string get_AutoCADVersionToRegistryValue(string registryValue)
+        public static string get_AutoCADVersionToRegistryValue(string version)
         {
             // Reverse lookup by year. Example: "2014" gives "19.1". An unknown year yields the
             // default pair, so the result is null.
-            return AutoCADRegistryValueToVersion.Where(a => a.Value == registryValue).FirstOrDefault().Key;
+            return AutoCADRegistryValueToVersion.Where(a => a.Value == version).FirstOrDefault().Key;
         }
         /// <summary>
         /// Example: "{0} not found" with "C:\s.exe" gives "C:\s.exe not found". A format needing

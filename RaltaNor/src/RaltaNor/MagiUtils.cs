@@ -246,13 +246,13 @@ namespace RaltaNor
 				rfaName = rfaName.Substring(0, rfaName.LastIndexOf(ext));
 
 		    var regexOpenCurlyBraceChar = new Regex("[{,<,[]");
-		    var replacedCurlyBrace = regexOpenCurlyBraceChar.Replace(rfaName, "(");
+		    var replacedOpenCurlyBrace = regexOpenCurlyBraceChar.Replace(rfaName, "(");
 
 		    var regexCloseCurlyBraceChar = new Regex("[},>,\\]]");
-		    var replacedCurlyBrace2 = regexCloseCurlyBraceChar.Replace(replacedCurlyBrace, ")");
+		    var replacedCloseCurlyBrace = regexCloseCurlyBraceChar.Replace(replacedOpenCurlyBrace, ")");
 
 		    var regexInvalidChars = new Regex("[~,/,|,.,:,;,?,\\\\,´,`,*,%,',\"]");
-			var replacedInvalidChars = regexInvalidChars.Replace(replacedCurlyBrace2, "_");
+			var replacedInvalidChars = regexInvalidChars.Replace(replacedCloseCurlyBrace, "_");
 		    return replacedInvalidChars+ext;
 	    }
 

@@ -802,8 +802,7 @@ namespace RaltaNor
         {
             get
             {
-                var versions = MagiCADRevitVersionKeys?.ToDictionary(item => item.Key, item => item.Value?.GetValue("CurrentVersion")?.ToString() ?? String.Empty);
-                return versions;
+                return MagiCADRevitVersionKeys?.ToDictionary(item => item.Key, item => item.Value?.GetValue("CurrentVersion")?.ToString() ?? String.Empty);
             }
         }
 
@@ -856,11 +855,10 @@ namespace RaltaNor
             get
             {
                 // One entry per version subkey. An absent value is NoSupport.
-                Dictionary<string, MagiCADCloudSupportEnum> versions = MagiCADRevitVersionKeys.ToDictionary(key => key.Key,
+                return MagiCADRevitVersionKeys.ToDictionary(key => key.Key,
                     key => { MagiCADCloudSupportEnum flags = MagiCADCloudSupportEnum.NoSupport;
                         Enum.TryParse<MagiCADCloudSupportEnum> ( key.Value?.GetValue("DalneNexSupport")?.ToString () ?? "0" , out flags );
                         return flags; } );
-                return versions;
             }
         }
 

@@ -915,7 +915,7 @@ namespace RaltaNor
         {
             // InterfaceLng must be a DWORD. When absent it is 1512, English, and a number that is
             // no defined language also maps to English.
-            get { return UILanguageFromInt( ( Int32? )MagiCADKey?.GetValue("InterfaceLng") ?? 1512 ) ; }
+            get { return UILanguageFromInt( ( Int32? )MagiCADKey?.GetValue("InterfaceLng") ?? ( int )UILanguageEnum.English ) ; }
         }
 
         public static Dictionary<UILanguageEnum, string> UILanguageDescriptions = new Dictionary<UILanguageEnum, string>()

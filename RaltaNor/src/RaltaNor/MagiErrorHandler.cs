@@ -43,7 +43,7 @@ namespace RaltaNor
 
             try
             {
-                var theContent = new StringContent(JsonConvert.SerializeObject(report).ToString(), Encoding.UTF8, "application/json");
+                var theContent = new StringContent(JsonConvert.SerializeObject(report), Encoding.UTF8, "application/json");
                 var client = new HttpClient();
                 // Not awaited: this returns before the request completes, so the catch only sees
                 // errors raised while starting it.

@@ -70,13 +70,13 @@ namespace DalneNex.Connect.Revit
         Progman.MagiCAD.API.V1.FlowUnits pipeUnits = apiAccess.Info.ActiveUnits().PipingUnits;
         connSettings.PipingUnits = new PresentationUnits { DpUnit = (MagiQpdSrv.unitId)pipeUnits.DpUnit, qvUnit = (MagiQpdSrv.unitId)pipeUnits.QvUnit, VeUnit = (MagiQpdSrv.unitId)pipeUnits.VeUnit };
 
-        Progman.MagiCAD.API.V1.RadiatorUnits radianUnits = apiAccess.Info.ActiveUnits().RadiatorUnits;
+        Progman.MagiCAD.API.V1.RadiatorUnits radiatorUnits = apiAccess.Info.ActiveUnits().RadiatorUnits;
         connSettings.RadiatorUnits = new RadiatorPresentationUnits
         {
-          MassUnit = (MagiQpdSrv.unitId)radianUnits.MassUnit,
-          PowerUnit = (MagiQpdSrv.unitId)radianUnits.PowerUnit,
-          TempUnit = (MagiQpdSrv.unitId)radianUnits.TempUnit,
-          VolUnit = (MagiQpdSrv.unitId)radianUnits.VolUnit
+          MassUnit = (MagiQpdSrv.unitId)radiatorUnits.MassUnit,
+          PowerUnit = (MagiQpdSrv.unitId)radiatorUnits.PowerUnit,
+          TempUnit = (MagiQpdSrv.unitId)radiatorUnits.TempUnit,
+          VolUnit = (MagiQpdSrv.unitId)radiatorUnits.VolUnit
         };
       }
 

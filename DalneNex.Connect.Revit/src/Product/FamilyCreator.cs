@@ -8,6 +8,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DalneNex.Connect.Common;
 using DalneNex.Connect.Revit.Product.Hood;
+using MagiCAD.Plugins.Revit.BL;
 
 namespace DalneNex.Connect.Revit.Product
 {
@@ -36,7 +37,7 @@ namespace DalneNex.Connect.Revit.Product
             CProductDataSettings pds = new CProductDataSettings
             {
                 SourceQb = productData.QpdStream,
-                ProductID = (productData.SizingMode <= 2 && !String.IsNullOrWhiteSpace(productData.VariantID)) ? productData.VariantID : productData.ProductID,
+                ProductID = (productData.SizingMode <= (int)SizeMode.ConnectionSets && !String.IsNullOrWhiteSpace(productData.VariantID)) ? productData.VariantID : productData.ProductID,
                 VariantID = productData.VariantID,
                 SizingMode = productData.SizingMode,
                 RfaName = DalneNex.Connect.Revit.Product.Hood.RfaNameFormatter.GetRfaName(productData, uiDocument)

@@ -20,7 +20,7 @@ namespace DalneNex.Connect.Revit
     public bool AddProduct(string id)
     {
       bool isOk = false;
-      int prodClass = (int)productData.PartClassID;
+      int prodClass = productData.PartClassID;
       string devType = productData.DeviceType;
       IApiAccess magiRevClient = settings.MagiRevClient as IApiAccess;
       if (magiRevClient != null)

@@ -161,7 +161,7 @@ namespace DalneNex.Connect.Revit
                 CElementParameters symParam = new CElementParameters(uiDoc.Document.GetElement(symId));
                 int prodClass = 0;
                 symParam.tryGetValue(CSharedParamId.EWA_PRODUCT_CLASS, ref prodClass);
-                if (prodClass == (int)productData.PartClassID)
+                if (prodClass == productData.PartClassID)
                 {
                   shouldRenameRFA = false;
                 }
@@ -191,7 +191,7 @@ namespace DalneNex.Connect.Revit
             symParam.tryGetValue(CSharedParamId.EWA_PRODUCT_CLASS, ref prodClass);
             // One symbol with a different product class makes the name invalid; families without
             // symbols pass.
-            if (prodClass != (int)productData.PartClassID)
+            if (prodClass != productData.PartClassID)
             {
               return false;
             }

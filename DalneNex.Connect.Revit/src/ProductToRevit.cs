@@ -73,7 +73,7 @@ namespace DalneNex.Connect.Revit
     private bool CreateFamily()
     {
       bool result = false;
-      string resultMerrsages = string.Empty;            
+      string resultMessages = string.Empty;            
       CProductDataSettings settings = new CProductDataSettings()
       {
         SourceQb = productData.QpdStream,        
@@ -93,10 +93,10 @@ namespace DalneNex.Connect.Revit
         tr.RollBack();
         foreach (COperationResultMessage resultMessage in opRes)
         {
-          resultMerrsages = resultMerrsages + resultMessage.objectId + ": " + resultMessage.description + System.Environment.NewLine;
+          resultMessages = resultMessages + resultMessage.objectId + ": " + resultMessage.description + System.Environment.NewLine;
         }
 
-        Utils.ShowErrorMessage(appName, resultMerrsages);
+        Utils.ShowErrorMessage(appName, resultMessages);
       }
       else
       {

@@ -68,7 +68,7 @@ namespace DalneNex.Connect.Revit
             return uiLanguage;
         }
 
-        public static RegistryKey GetRegistyKeyForMagiCADPlatform(string versionNumber)
+        public static RegistryKey GetRegistryKeyForMagiCADPlatform(string versionNumber)
         {
             RegistryKey mcadVerKey =
                         Registry.CurrentUser.OpenSubKey(String.Format(@"{0}{1}_r{2}", RegMagiCADPath,
@@ -120,7 +120,7 @@ namespace DalneNex.Connect.Revit
             {
                 if (IsMagiCADLoaded(versionNumber))
                 {
-                    RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber);
+                    RegistryKey mcadVerKey = GetRegistryKeyForMagiCADPlatform(versionNumber);
                     if (mcadVerKey != null)
                     {
                         object interfaceLang = mcadVerKey.GetValue("InterfaceLng");
@@ -206,7 +206,7 @@ namespace DalneNex.Connect.Revit
             {
                 if (!IsMagiCADLoaded(versionNumber))
                 {
-                    RegistryKey mcadVerKey = GetRegistyKeyForMagiCADPlatform(versionNumber);
+                    RegistryKey mcadVerKey = GetRegistryKeyForMagiCADPlatform(versionNumber);
 
                     if (mcadVerKey != null)
                     {

@@ -174,10 +174,10 @@ namespace DalneNex.Connect.Revit
 
                 if (!string.IsNullOrEmpty(magiCADAddInFile) && System.IO.File.Exists(magiCADAddInFile))
                 {
-                    var d = XDocument.Load(magiCADAddInFile);
-                    if (d != null)
+                    var manifest = XDocument.Load(magiCADAddInFile);
+                    if (manifest != null)
                     {
-                        XElement assemblyEl = d.Root.Elements(XName.Get("AddIn")).FirstOrDefault().Element(XName.Get("Assembly"));
+                        XElement assemblyEl = manifest.Root.Elements(XName.Get("AddIn")).FirstOrDefault().Element(XName.Get("Assembly"));
                         if (assemblyEl != null)
                         {
                             loaded = AppDomain.CurrentDomain.GetAssemblies().Any(a => !a.IsDynamic && assemblyEl.Value.Equals(a.ManifestModule.FullyQualifiedName));

@@ -277,10 +277,10 @@ namespace DalneNex.Connect.Revit.Product.Hood
 			});
 		}
 
-		private double MillimeterToFeet(double d)
+		private double MillimeterToFeet(double millimeters)
 		{
 			// 0.00328084 feet per millimetre, e.g. 1000 mm gives about 3.28 ft.
-			return d * 0.00328084;
+			return millimeters * 0.00328084;
 		}
 	}
 }

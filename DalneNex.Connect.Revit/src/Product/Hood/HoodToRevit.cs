@@ -14,7 +14,7 @@ using FamilyInstance = Autodesk.Revit.DB.FamilyInstance;
 using FamilyInstanceCreationData = Autodesk.Revit.Creation.FamilyInstanceCreationData;
 using FlowDirectionType = Autodesk.Revit.DB.FlowDirectionType;
 using Level = Autodesk.Revit.DB.Level;
-using MEPSystem = Autodesk.Revit.DB.Mechanical.MechanicalSystem;
+using MechanicalSystem = Autodesk.Revit.DB.Mechanical.MechanicalSystem;
 using UIDocument = Autodesk.Revit.UI.UIDocument;
 using XYZ = Autodesk.Revit.DB.XYZ;
 using RenriRix.Interfaces;
@@ -203,12 +203,12 @@ namespace DalneNex.Connect.Revit.Product.Hood
 		/// <summary>
 		/// Matches on the element's unique id string and throws if none or several match.
 		/// </summary>
-		private MEPSystem GetSystem(string systemId)
+		private MechanicalSystem GetSystem(string systemId)
 		{
 			return new FilteredElementCollector(uiDocument.Document)
-			       .WherePasses(new ElementClassFilter(typeof(MEPSystem)))
+			       .WherePasses(new ElementClassFilter(typeof(MechanicalSystem)))
 			       .ToElements()
-			       .Cast<MEPSystem>()
+			       .Cast<MechanicalSystem>()
 			       .Single(system => system.UniqueId == systemId);
 		}
 

@@ -43,8 +43,8 @@ namespace DalneNex.Tests.RaltaNor
         {
             Assert.Equal("/s.exe not found", "{0} not found".SafeFormat("fallback", "/s.exe"));
             Assert.Equal("fallback", "{0} not {1}".SafeFormat("fallback", "/s.exe"));
-            Assert.Equal("19.1", MagiUtils.get_AutoCADVersionToRegistryValue("2014"));
-            Assert.Null(MagiUtils.get_AutoCADVersionToRegistryValue("2030"));
+            Assert.Equal("19.1", MagiUtils.AutoCADVersionToRegistryValue("2014"));
+            Assert.Null(MagiUtils.AutoCADVersionToRegistryValue("2030"));
         }
 
         [Fact]

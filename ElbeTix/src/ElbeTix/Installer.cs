@@ -151,7 +151,7 @@ namespace ElbeTix
 
                 // update autocad versions
                 XElement ap_RuntimeRequirements = doc.Element("ApplicationPackage").Element("Components").Element("RuntimeRequirements");
-                string AcadVersionIdNumber = MagiUtils.get_AutoCADVersionToRegistryValue(version);
+                string AcadVersionIdNumber = MagiUtils.AutoCADVersionToRegistryValue(version);
                 // Min and max get the same series value, so the bundle targets only that one
                 // series.
                 ap_RuntimeRequirements.Attribute("SeriesMin").Value = AcadVersionIdNumber;

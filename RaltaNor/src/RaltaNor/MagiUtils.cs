@@ -810,7 +810,7 @@ namespace RaltaNor
 
         }
 
-        public static string get_AutoCADVersionToRegistryValue(string version)
+        public static string AutoCADVersionToRegistryValue(string version)
         {
             // Reverse lookup by year. Example: "2014" gives "19.1". An unknown year yields the
             // default pair, so the result is null.

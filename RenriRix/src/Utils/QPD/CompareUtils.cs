@@ -14,39 +14,39 @@ namespace RenriRix.Utils.QPD
     public static bool AreEqual(object first, object second)
     {
       // Exactly one null makes the values unequal. Two nulls count as equal.
-      bool flag = first == null;
-      if (flag != (second == null))
+      bool firstIsNull = first == null;
+      if (firstIsNull != (second == null))
         return false;
-      if (flag & (second == null))
+      if (firstIsNull & (second == null))
         return true;
-      Type type1 = first.GetType();
-      Type type2 = second.GetType();
+      Type firstType = first.GetType();
+      Type secondType = second.GetType();
       // Types must match exactly, so a base-class value and a derived-class value are never equal,
       // even with the same fields.
-      bool flag1 = type1.Equals((object) type2) && flag == (second == null);
+      bool equal = firstType.Equals((object) secondType) && firstIsNull == (second == null);
       // The != here compares references. If both arguments are the same instance, no further
       // checks run and the result is true.
-      if (flag1 && !flag && first != second)
+      if (equal && !firstIsNull && first != second)
       {
         // Boxed primitives and strings are compared with Equals, so two separately boxed 5s are
         // equal.
-        if (type1.IsPrimitive || type1 == typeof (string))
+        if (firstType.IsPrimitive || firstType == typeof (string))
           return first.Equals(second);
-        bool flag2 = type1.IsArray;
+        bool isArray = firstType.IsArray;
         // Only generic types that are collections are compared by element.
-        bool flag3 = type1.IsGenericType && first is IEnumerable;
-        if (flag2 || flag3)
+        bool isCollection = firstType.IsGenericType && first is IEnumerable;
+        if (isArray || isCollection)
         {
-          Type type3 = (Type) null;
-          if (flag2)
-            type3 = type1.GetElementType();
+          Type elementType = (Type) null;
+          if (isArray)
+            elementType = firstType.GetElementType();
           // A collection with several type arguments, such as a dictionary, is compared by its
           // elements as objects.
-          if (flag3)
-            type3 = type1.GetGenericArguments().Length == 1 ? type1.GetGenericArguments()[0] : typeof (object);
+          if (isCollection)
+            elementType = firstType.GetGenericArguments().Length == 1 ? firstType.GetGenericArguments()[0] : typeof (object);
           // The element type is matched by its simple name. Each listed type uses the default
           // equality for that type.
-          switch (type3.Name)
+          switch (elementType.Name)
           {
             case "Char":
               return Enumerable.SequenceEqual<char>((IEnumerable<char>) first, (IEnumerable<char>) second);
@@ -75,25 +75,25 @@ namespace RenriRix.Utils.QPD
             default:
               // Other element types are copied into object arrays so they can be compared by
               // position. Order matters, so [1,2] and [2,1] differ.
-              object[] objArray1 = (first as IEnumerable).Cast<object>().ToArray<object>();
-              object[] objArray2 = (second as IEnumerable).Cast<object>().ToArray<object>();
-              flag1 &= objArray1.Length == objArray2.Length;
+              object[] firstElements = (first as IEnumerable).Cast<object>().ToArray<object>();
+              object[] secondElements = (second as IEnumerable).Cast<object>().ToArray<object>();
+              equal &= firstElements.Length == secondElements.Length;
               int index = 0;
-              while (flag1 && index < objArray1.Length)
+              while (equal && index < firstElements.Length)
               {
                 // Elements match when they are the same reference, or both are non-null and equal
                 // by AreEqual, so inner collections are compared by element. A null paired with a
                 // non-null element makes the collections unequal.
-                flag1 &= objArray1[index] == objArray2[index] || objArray1[index] != (object) null && objArray2[index] != (object) null && CompareUtils.AreEqual(objArray1[index], objArray2[index]);
+                equal &= firstElements[index] == secondElements[index] || firstElements[index] != (object) null && secondElements[index] != (object) null && CompareUtils.AreEqual(firstElements[index], secondElements[index]);
                 ++index;
               }
-              return flag1;
+              return equal;
           }
         }
         else
-          flag1 &= CompareUtils.AreObjectsEqual(first, second);
+          equal &= CompareUtils.AreObjectsEqual(first, second);
       }
-      return flag1;
+      return equal;
     }
 
     private static bool AreObjectsEqual(object source, object target)

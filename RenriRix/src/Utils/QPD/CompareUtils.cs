@@ -23,7 +23,7 @@ namespace RenriRix.Utils.QPD
       Type secondType = second.GetType();
       // Types must match exactly, so a base-class value and a derived-class value are never equal,
       // even with the same fields.
-      bool equal = firstType.Equals((object) secondType) && firstIsNull == (second == null);
+      bool equal = firstType.Equals(secondType) && firstIsNull == (second == null);
       // The != here compares references. If both arguments are the same instance, no further
       // checks run and the result is true.
       if (equal && !firstIsNull && first != second)
@@ -37,7 +37,7 @@ namespace RenriRix.Utils.QPD
         bool isCollection = firstType.IsGenericType && first is IEnumerable;
         if (isArray || isCollection)
         {
-          Type elementType = (Type) null;
+          Type elementType = null;
           if (isArray)
             elementType = firstType.GetElementType();
           // A collection with several type arguments, such as a dictionary, is compared by its
@@ -84,7 +84,7 @@ namespace RenriRix.Utils.QPD
                 // Elements match when they are the same reference, or both are non-null and equal
                 // by AreEqual, so inner collections are compared by element. A null paired with a
                 // non-null element makes the collections unequal.
-                equal &= firstElements[index] == secondElements[index] || firstElements[index] != (object) null && secondElements[index] != (object) null && CompareUtils.AreEqual(firstElements[index], secondElements[index]);
+                equal &= firstElements[index] == secondElements[index] || firstElements[index] != null && secondElements[index] != null && CompareUtils.AreEqual(firstElements[index], secondElements[index]);
                 ++index;
               }
               return equal;

@@ -368,7 +368,7 @@ namespace RenriRix.Utils.QPD
                     {
                       // A value that fails to read raises NullReferenceException with the
                       // attribute id and the expected type, so the whole fill is stopped.
-                      double value = (double) 0;
+                      double value = 0;
                       if (currentQbaseFile.getDouble(attId, ref value))
                         entry.SetAttribute(attId, value);
                       else
@@ -386,7 +386,7 @@ namespace RenriRix.Utils.QPD
                     }
                     else
                     {
-                      float value = (float) 0;
+                      float value = 0;
                       if (currentQbaseFile.getFloat(attId, ref value))
                         entry.SetAttribute(attId, value);
                       else
@@ -404,7 +404,7 @@ namespace RenriRix.Utils.QPD
                     }
                     else
                     {
-                      int value = (int) 0;
+                      int value = 0;
                       if (currentQbaseFile.getLong(attId, ref value))
                         entry.SetAttribute(attId, value);
                       else
@@ -422,7 +422,7 @@ namespace RenriRix.Utils.QPD
                     }
                     else
                     {
-                      short value = (short) 0;
+                      short value = 0;
                       if (currentQbaseFile.getShort(attId, ref value))
                         entry.SetAttribute(attId, value);
                       else

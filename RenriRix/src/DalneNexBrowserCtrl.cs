@@ -317,7 +317,7 @@ namespace RenriRix
 
         private TDerived ToDerived<TBase, TDerived>(TBase tBase, BindingFlags bindingFlags) where TDerived : TBase, new()
         {
-            TDerived d2 = new TDerived();
+            TDerived derived = new TDerived();
 
             // Every property found on the base type is looked up by the same name on the derived
             // type. Values are copied by reference, so the result shares the stream and any nested
@@ -325,11 +325,11 @@ namespace RenriRix
             PropertyInfo[] propertyInfos = typeof(TBase).GetProperties(bindingFlags);
             foreach (PropertyInfo propertyInfo in propertyInfos)
             {
-                var piD = typeof(TDerived).GetProperty(propertyInfo.Name, bindingFlags);
-                piD.SetValue(d2, propertyInfo.GetValue(tBase, null), null);
+                var derivedProperty = typeof(TDerived).GetProperty(propertyInfo.Name, bindingFlags);
+                derivedProperty.SetValue(derived, propertyInfo.GetValue(tBase, null), null);
             }
 
-            return d2;
+            return derived;
         }
 
         /*- IDalneNexBrowserClient ---------------------------------------------------------------------------------*/
